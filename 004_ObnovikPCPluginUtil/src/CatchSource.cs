@@ -1,0 +1,18 @@
+namespace Obnovik.PCPlugin.Util
+{
+    /// <summary>
+    /// 抓取来源
+    /// </summary>
+    public enum CatchSource
+    {
+        /// <summary>
+        /// 使用IE抓取
+        /// </summary>
+        IE = 0,
+
+        /// <summary>
+        /// 使用360抓取
+        /// </summary>
+        Browser360 = 1
+    }
+}
