@@ -13,6 +13,11 @@ namespace Obnovik.PCPlugin.Util
         /// <summary>
         /// 使用360抓取
         /// </summary>
-        Browser360 = 1
+        Browser360 = 1,
+
+        /// <summary>
+        /// 未知
+        /// </summary>
+        Unknown = 2
     }
 }

@@ -19,7 +19,7 @@ namespace Obnovik.PCPlugin.Util
         /// With parameters given, the setting is used as a string.Format pattern; a missing key
         /// returns null and is never formatted.
         /// </summary>
-        static public string Get(string key, object[] parameters)
+        static public string Get(string key, params object[] parameters)
         {
             string v = ConfigurationManager.AppSettings[key];
             if (v == null || parameters == null)

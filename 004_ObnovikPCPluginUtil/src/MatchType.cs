@@ -23,6 +23,16 @@ namespace Obnovik.PCPlugin.Util
         /// <summary>
         /// 包含边界
         /// </summary>
-        Full = 4
+        Full = 4,
+
+        /// <summary>
+        /// 忽略大小写的相等
+        /// </summary>
+        IgnoreCase = 5,
+
+        /// <summary>
+        /// 协议和域名相同
+        /// </summary>
+        HasProtocolDomain = 6
     }
 }
