@@ -51,7 +51,7 @@ namespace Obnovik.PCPlugin.Controls
                 // the same text.
                 if (_TagControls.Count > 0)
                 {
-                    foreach (Control c in _TagControls)
+                    foreach (Control c in _TagControls.ToArray())
                     {
                         c.Text = value;
                     }
@@ -135,10 +135,10 @@ namespace Obnovik.PCPlugin.Controls
 
         public TagEditor()
         {
-            this.InitializeComponent();
-
             // The stored tree must be loaded before any root drop-down asks TagUtil for its list.
             TagUtil.ReadTagList();
+
+            this.InitializeComponent();
         }
 
         private void ResetTagWidth()
