@@ -108,20 +108,47 @@ namespace Obnovik.PCPlugin.Util
         }
 
         /// <summary>
-        /// 当前用户是否有该名称的其他进程（本进程除外）
+        /// 当前用户是否有该名称的其他进程（本进程除外）。Mono只把本进程叫作程序集名称，其他Mono进程都叫mono-sgen，
+        /// 所以从/proc/&lt;pid&gt;/cmdline取程序名：mono运行的程序取其程序集名称
         /// </summary>
         protected static bool ExistProcessInCurrentUser(string processName)
         {
-            Process current = Process.GetCurrentProcess();
-            string uid = GetProcessUid(current.Id);
-            foreach (Process p in Process.GetProcessesByName(processName))
+            int current = Process.GetCurrentProcess().Id;
+            string uid = GetProcessUid(current);
+            foreach (string dir in Directory.GetDirectories("/proc"))
             {
-                if (p.Id != current.Id && GetProcessUid(p.Id) == uid)
+                int pid;
+                if (int.TryParse(Path.GetFileName(dir), out pid) && pid != current
+                    && string.Equals(GetProgramName(pid), processName, StringComparison.OrdinalIgnoreCase) && GetProcessUid(pid) == uid)
                 {
                     return true;
                 }
             }
             return false;
+        }
+
+        /// <summary>
+        /// 进程的程序名（不含扩展名），进程已结束时为null
+        /// </summary>
+        private static string GetProgramName(int pid)
+        {
+            try
+            {
+                string[] args = File.ReadAllText("/proc/" + pid + "/cmdline").Split('\0');
+                string name = Path.GetFileNameWithoutExtension(args[0]);
+                for (int i = 1; (name == "mono" || name == "mono-sgen") && i < args.Length; i++)
+                {
+                    if (!args[i].StartsWith("-"))
+                    {
+                        return Path.GetFileNameWithoutExtension(args[i]);
+                    }
+                }
+                return name;
+            }
+            catch (Exception)
+            {
+                return null;
+            }
         }
 
         /// <summary>

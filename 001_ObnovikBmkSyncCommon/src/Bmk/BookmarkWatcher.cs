@@ -206,7 +206,7 @@ namespace Obnovik.BmkSync.Common.Bmk
             {
                 List<int> runningBrowserList = new List<int>();
 
-                Process[] processlist = Process.GetProcesses();
+                Process[] processlist = Process.GetProcessesByName(_BrowserProcessName);
                 foreach (Process process in processlist)
                 {
                     // Counts only processes owned by the current user, so another session's

@@ -823,7 +823,7 @@ namespace Obnovik.BmkSync.Common.Bmk
                     }
                     else
                     {
-                        item.Name = bookmarkName.Substring(0, subLen);
+                        item.Name = bookmarkName.Substring(0, subLen) + "(" + startNum + ")";
                     }
                 }
                 else
@@ -841,9 +841,8 @@ namespace Obnovik.BmkSync.Common.Bmk
                     }
                     return true;
                 }
-                // This loop ends only when a free name is found or the item is passed to its
-                // parent. Each two-or-more-digit pass cuts the base further, so the parent step is
-                // reached in the end.
+                // This loop ends when a free name is found or the item is passed to its parent;
+                // each pass tries the next number.
                 startNum++;
             } while (true);
         }

@@ -220,17 +220,15 @@ namespace Obnovik.BmkSync.Common.Bmk
                     this.UpdateBookmark(item, bookmarks, obnovikFav, newPathList);
                 }
                 this.MaxID = this.BookmarksDAO.GetMaxID();
-                if (Items.Source != "obnovik")
+                // Only top-level database entries are kept (for the dedicated source, the direct
+                // children of its folder), so name matching happens one level at a time. Deeper
+                // levels are matched through oldItem.Children.
+                int topParentID = (Items.Source == "obnovik" ? obnovikFav.ID : 0);
+                for (int i2 = bookmarks.Count - 1; i2 >= 0; i2--)
                 {
-                    // For non-dedicated sources only top-level database entries are kept, so name
-                    // matching happens one level at a time. Deeper levels are matched through
-                    // oldItem.Children.
-                    for (int i2 = bookmarks.Count - 1; i2 >= 0; i2--)
+                    if (bookmarks[i2].ParentID != topParentID)
                     {
-                        if (bookmarks[i2].ParentID != 0)
-                        {
-                            bookmarks.RemoveAt(i2);
-                        }
+                        bookmarks.RemoveAt(i2);
                     }
                 }
                 // Only top-level items are walked here. Folders recurse into their children
