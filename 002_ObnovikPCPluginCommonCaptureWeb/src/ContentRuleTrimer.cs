@@ -5,6 +5,9 @@ namespace Obnovik.PCPlugin.Common.CaptureWeb
 {
     internal class ContentRuleTrimer
     {
+        private string _Chars;
+        private ContentTrimType _Type = ContentTrimType.Left;
+
         public ContentRuleTrimer()
         {
         }
@@ -65,6 +68,20 @@ namespace Obnovik.PCPlugin.Common.CaptureWeb
                 // Value is read whatever the trim type, though only the Self type uses it.
                 Value = ele.Attributes["value"].Value;
             }
+
+            // Missing attributes leave the defaults: Chars null, Type Left.
+            if (ele.Attributes["chars"] != null)
+            {
+                Chars = ele.Attributes["chars"].Value;
+            }
+
+            int IntType;
+            // Any integer is cast as is, so a value such as 9 yields a ContentTrimType outside the
+            // named members.
+            if (ele.Attributes["type"] != null && int.TryParse(ele.Attributes["type"].Value, out IntType))
+            {
+                Type = (ContentTrimType)IntType;
+            }
         }
 
         /// <summary>
@@ -76,5 +93,17 @@ namespace Obnovik.PCPlugin.Common.CaptureWeb
         /// 获取或设置在TrimType为Self时的值。
         /// </summary>
         public string Value { get; set; }
+
+        public string Chars
+        {
+            get { return _Chars; }
+            set { _Chars = value; }
+        }
+
+        internal ContentTrimType Type
+        {
+            get { return _Type; }
+            set { _Type = value; }
+        }
     }
 }

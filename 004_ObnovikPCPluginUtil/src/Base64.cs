@@ -93,7 +93,8 @@ namespace Obnovik.PCPlugin.Util
             string strbaser64 = "";
             try
             {
-                bmp = new Bitmap(Imagefilename);
+                // 通过文件流读取：Mono的Bitmap直接打开路径，不认反斜杠
+                bmp = new Bitmap(new MemoryStream(File.ReadAllBytes(Imagefilename)));
                 ms = new MemoryStream();
                 // The image is always re-encoded as JPEG, whatever the source format. Transparency
                 // and PNG or GIF data are lost.

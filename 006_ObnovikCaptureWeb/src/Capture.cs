@@ -35,7 +35,7 @@ namespace Obnovik.CaptureWeb
             _Title = title;
             _Url = url;
 
-            // Worker threads started by BeginCapture write txtTitle and call Close. With this set
+            // Worker threads started by BeginCapture write txtTitle. With this set
             // to false, WinForms does not raise its cross-thread exception for those calls.
             Control.CheckForIllegalCrossThreadCalls = false;
 
@@ -321,6 +321,9 @@ namespace Obnovik.CaptureWeb
                         {
                             //初始化网页抓取工具           
                             WebParser.InitData();
+                            // A page that cannot be read fails the run; only the branches below
+                            // set SUCCEED.
+                            _WorkResult = CommonDefine.Result.FAILED;
                             if (!WebParser.GetWebParser().IsFailed)
                             {
                                 //对能得到网页标题的网站可直接取得网页标题
@@ -328,7 +331,7 @@ namespace Obnovik.CaptureWeb
 
                                 // A title that is empty or equals the address counts as not found,
                                 // and the document tree is read instead. If that throws, the error
-                                // is logged and the earlier title is kept.
+                                // is logged and the run fails.
                                 if (_Url == _Title || _Title == "")
                                 {
                                     //重新获取网页标题
@@ -402,6 +405,16 @@ namespace Obnovik.CaptureWeb
             
             _ProgressBar.End();
 
+            // Mono's WinForms hangs when a window is shown or closed from a thread other than the
+            // one that made it, so the dialog is shown again or closed on the UI thread.
+            Invoke(new MethodInvoker(ShowOrClose));
+        }
+
+        /// <summary>
+        /// 显示对话框或关闭
+        /// </summary>
+        private void ShowOrClose()
+        {
             // Only a successful first parse shows the dialog again for editing. NOLOGIN, FAILED
             // and every FOLLOW_ALERT run close it.
             if (_WorkType == CommonDefine.WorkType.SAVE_WEB && _WorkResult == CommonDefine.Result.SUCCEED)
@@ -410,8 +423,7 @@ namespace Obnovik.CaptureWeb
                 WebParser.GetWebParser().CaptureWebScreen();
                 this.Visible = true;
                 WindowState = FormWindowState.Normal;
-                // The form is shown again from a background thread after being minimized. This
-                // brings it to the front.
+                // The form is shown again after being minimized. This brings it to the front.
                 Win32API.SetForegroundWindow(this.Handle);
                 this.Focus();
             }
@@ -541,7 +553,11 @@ namespace Obnovik.CaptureWeb
             {
                 // KeyPreview is on, so Enter and Escape work from any control in the form.
                 case Keys.Enter:        //回车:保存
-                    btCapture_Click(null, null);
+                    // Enter saves only when the button is enabled (a title was given).
+                    if (btCapture.Enabled)
+                    {
+                        btCapture_Click(null, null);
+                    }
                     break;
 
                 case Keys.Escape:       //退出

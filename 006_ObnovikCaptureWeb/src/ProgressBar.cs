@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using Obnovik.PCPlugin.Util;
-using Obnovik.PCPlugin.Util.CommonDefine;
 
 namespace Obnovik.CaptureWeb
 {
@@ -304,7 +303,9 @@ namespace Obnovik.CaptureWeb
             }
             Logger.GetRoot().Debug("结束隐藏提示窗口: Opacity=" + Opacity
                 + ", interval=" + interval + ", tempOpacity=" + tempOpacity);
-            Hide();
+            // End runs on a worker thread; Mono's WinForms hangs when a window is hidden from a
+            // thread other than the one that made it.
+            Invoke(new MethodInvoker(Hide));
         }
 
         private void ProgressBar_FormClosing(object sender, FormClosingEventArgs e)

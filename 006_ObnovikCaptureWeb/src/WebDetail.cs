@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 
 using Obnovik.PCPlugin.Util;
-using Obnovik.PCPlugin.Util.CommonDefine ;
 using Obnovik.PCPlugin.Common.CaptureWeb;
 
 namespace Obnovik.CaptureWeb
