@@ -17,9 +17,7 @@ namespace mshtml
     {
         string tagName { get; }
         string id { get; }
-        string className { get; }
         string outerHTML { get; }
-        string innerHTML { get; }
         string innerText { get; }
         IHTMLElement parentElement { get; }
         /// <summary>子元素（IHTMLElementCollection）</summary>
@@ -33,8 +31,6 @@ namespace mshtml
     public interface IHTMLElementCollection : IEnumerable
     {
         int length { get; }
-        /// <summary>按序号（int）或 id/name（string）取元素</summary>
-        object item(object name = null, object index = null);
     }
 
     public interface IHTMLTxtRange
@@ -48,7 +44,6 @@ namespace mshtml
         /// <summary>"None"：只有光标；"Text"：选择了内容</summary>
         string type { get; }
         object createRange();
-        void empty();
     }
 
     /// <summary>文档类型声明节点（IE9 的 document.doctype）</summary>
@@ -222,8 +217,12 @@ namespace mshtml
             {
                 foreach (HtmlNode n in _Doc.DocumentNode.ChildNodes)
                 {
+                    if (n.NodeType != HtmlNodeType.Comment)
+                    {
+                        continue;
+                    }
                     Match m = Regex.Match(n.OuterHtml, "^<!DOCTYPE\\s+([^\\s>]+)(?:\\s+PUBLIC\\s+\"([^\"]*)\")?(?:\\s+(?:SYSTEM\\s+)?\"([^\"]*)\")?", RegexOptions.IgnoreCase);
-                    if (n.NodeType == HtmlNodeType.Comment && m.Success)
+                    if (m.Success)
                     {
                         return new DOMDocumentTypeClass(m.Groups[1].Value, m.Groups[2].Value, m.Groups[3].Value);
                     }
@@ -339,19 +338,9 @@ namespace mshtml
             get { return _Node.GetAttributeValue("id", ""); }
         }
 
-        public string className
-        {
-            get { return _Node.GetAttributeValue("class", ""); }
-        }
-
         public string outerHTML
         {
             get { return _Node.OuterHtml; }
-        }
-
-        public string innerHTML
-        {
-            get { return _Node.InnerHtml; }
         }
 
         /// <summary>
@@ -514,23 +503,6 @@ namespace mshtml
             get { return _Items.Count; }
         }
 
-        public object item(object name = null, object index = null)
-        {
-            if (name is int)
-            {
-                int i = (int)name;
-                return i >= 0 && i < _Items.Count ? _Items[i] : null;
-            }
-            foreach (IHTMLElement e in _Items)
-            {
-                if (e.id == (string)name || (string)e.getAttribute("name") == (string)name)
-                {
-                    return e;
-                }
-            }
-            return null;
-        }
-
         public IEnumerator GetEnumerator()
         {
             return _Items.GetEnumerator();
@@ -555,11 +527,6 @@ namespace mshtml
         public object createRange()
         {
             return new HTMLTxtRangeClass(_Document.SelectedElement);
-        }
-
-        public void empty()
-        {
-            _Document.SelectElementById(null);
         }
     }
 

@@ -53,9 +53,10 @@ namespace Obnovik.BmkSync.Common.Bmk
                 item.Icon = GetAttribute(child, "icon");
                 item.IsFolder = GetAttribute(child, "isFolder") == "1";
                 item.Position = ToInt(GetAttribute(child, "position"));
-                if (!String.IsNullOrEmpty(GetAttribute(child, "createTime")))
+                string createTime = GetAttribute(child, "createTime");
+                if (!String.IsNullOrEmpty(createTime))
                 {
-                    item.CreateTime = GetAttribute(child, "createTime");
+                    item.CreateTime = createTime;
                 }
                 item.UpdateTime = GetAttribute(child, "updateTime");
                 item.Type = GetAttribute(child, "type");

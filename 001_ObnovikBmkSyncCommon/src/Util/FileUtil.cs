@@ -154,21 +154,17 @@ namespace Obnovik.BmkSync.Util
         }
 
         /// <summary>
-        /// 新名称的起始序号：名称以"(k)"或"（k）"结尾时为k+1，否则为2（同GetNewName）
+        /// 新名称的起始序号：GetNewName给出的"(n)"中的n（名称以"(k)"或"（k）"结尾时为k+1，否则为2）
         /// </summary>
         public static int GetNewNameNum(string name)
         {
-            if (name == null || !(name.EndsWith(")") || name.EndsWith("）")))
+            if (String.IsNullOrEmpty(name))
             {
                 return 2;
             }
-            int pos = name.LastIndexOfAny(new char[2] { '(', '（' });
-            int i;
-            if (pos >= 0 && Int32.TryParse(name.Substring(pos + 1, name.Length - (pos + 1) - 1), out i))
-            {
-                return i + 1;
-            }
-            return 2;
+            string newName = GetNewName(name);
+            int pos = newName.LastIndexOf('(');
+            return Int32.Parse(newName.Substring(pos + 1, newName.Length - (pos + 1) - 1));
         }
     }
 }
