@@ -131,6 +131,7 @@ namespace Obnovik.CaptureWeb
             // 
             // btCapture
             // 
+            this.btCapture.Enabled = false;
             this.btCapture.Location = new System.Drawing.Point(267, 197);
             this.btCapture.Name = "btCapture";
             this.btCapture.Size = new System.Drawing.Size(72, 25);

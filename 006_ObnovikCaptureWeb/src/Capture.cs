@@ -321,9 +321,6 @@ namespace Obnovik.CaptureWeb
                         {
                             //初始化网页抓取工具           
                             WebParser.InitData();
-                            // A page that cannot be read fails the run; only the branches below
-                            // set SUCCEED.
-                            _WorkResult = CommonDefine.Result.FAILED;
                             if (!WebParser.GetWebParser().IsFailed)
                             {
                                 //对能得到网页标题的网站可直接取得网页标题
@@ -331,7 +328,7 @@ namespace Obnovik.CaptureWeb
 
                                 // A title that is empty or equals the address counts as not found,
                                 // and the document tree is read instead. If that throws, the error
-                                // is logged and the run fails.
+                                // is logged and the earlier title is kept.
                                 if (_Url == _Title || _Title == "")
                                 {
                                     //重新获取网页标题
@@ -356,6 +353,11 @@ namespace Obnovik.CaptureWeb
                                 {
                                     _WorkResult = CommonDefine.Result.SUCCEED;
                                 }
+                            }
+                            else
+                            {
+                                // 网页读取失败
+                                _WorkResult = CommonDefine.Result.FAILED;
                             }
                         }
                     break;
@@ -553,8 +555,9 @@ namespace Obnovik.CaptureWeb
             {
                 // KeyPreview is on, so Enter and Escape work from any control in the form.
                 case Keys.Enter:        //回车:保存
-                    // Enter saves only when the button is enabled (a title was given).
-                    if (btCapture.Enabled)
+                    // Enter saves only when the button is enabled (a title was given) and no save has
+                    // started: under Mono the combo box in TagEditor hands one Enter on twice.
+                    if (btCapture.Enabled && _WorkType == CommonDefine.WorkType.SAVE_WEB)
                     {
                         btCapture_Click(null, null);
                     }

@@ -155,6 +155,40 @@ namespace Obnovik.Tests
         }
 
         [Fact]
+        public void Type3_EmptyTitle_OpensTheDialogAndSavesOnceATitleIsTyped()
+        {
+            SignIn();
+            WebParser.InitArgs(new[] { "3", URL, "", Write("page.html", "<html><body><p>Untitled</p></body></html>"), WriteShot(), "utf-8" });
+            Capture capture = null;
+            Thread ui = new Thread(() =>
+            {
+                capture = new Capture("", URL);
+                Application.Run(capture);
+            });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.Start();
+            // 对话框再次显示时先拍预览图（Capture.ShowOrClose）；解析失败则直接关闭
+            string temp = CommonDefine.GetDataTempPath();
+            while (ui.IsAlive && !(Directory.Exists(temp) && Directory.GetFiles(temp, "*.jpg").Length > 0))
+            {
+                Thread.Sleep(100);
+            }
+            Assert.True(ui.IsAlive);
+            Button save = (Button)capture.Controls.Find("btCapture", true)[0];
+            Control title = capture.Controls.Find("txtTitle", true)[0];
+            capture.Invoke(new MethodInvoker(() =>
+            {
+                Assert.False(save.Enabled);
+                title.Text = "Typed";
+                save.PerformClick();
+            }));
+            Assert.True(ui.Join(60000));
+
+            string clip = Assert.Single(Directory.GetFiles(CommonDefine.GetDataPath(), "*.clip"));
+            Assert.EndsWith(" Typed.clip", clip);
+        }
+
+        [Fact]
         public void NotSignedIn_CaptureStartsTheClientClosesAndSavesNothing()
         {
             string stubs = AppDomain.CurrentDomain.BaseDirectory;
