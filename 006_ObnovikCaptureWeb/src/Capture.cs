@@ -35,10 +35,6 @@ namespace Obnovik.CaptureWeb
             _Title = title;
             _Url = url;
 
-            // Worker threads started by BeginCapture write txtTitle. With this set
-            // to false, WinForms does not raise its cross-thread exception for those calls.
-            Control.CheckForIllegalCrossThreadCalls = false;
-
             //设置来源标签的值
             lbUrl.Text = _Url;
             
@@ -338,8 +334,15 @@ namespace Obnovik.CaptureWeb
                                     try
                                     {
                                         _Title = WebParser.GetWebParser().RegainTitle();
-                                        //如果读出title，写到软件窗口里
-                                        txtTitle.Text = _Title;
+                                        //如果读出title，写到软件窗口里（工作线程经界面线程写）
+                                        if (InvokeRequired)
+                                        {
+                                            Invoke(new MethodInvoker(delegate { txtTitle.Text = _Title; }));
+                                        }
+                                        else
+                                        {
+                                            txtTitle.Text = _Title;
+                                        }
                                         _WorkResult = CommonDefine.Result.SUCCEED;
 
                                     }
@@ -363,8 +366,10 @@ namespace Obnovik.CaptureWeb
                     break;
 
                     case CommonDefine.WorkType.FOLLOW_ALERT:
-                        //保存文件、建立连接
-                        WebCatcher wc = new WebCatcher(_Url, txtTitle.Text, tagEditor1.Text);
+                        //保存文件、建立连接（标题和分类在界面线程上读取）
+                        String title = null, tag = null;
+                        Invoke(new MethodInvoker(delegate { title = txtTitle.Text; tag = tagEditor1.Text; }));
+                        WebCatcher wc = new WebCatcher(_Url, title, tag);
 
                         try
                         {

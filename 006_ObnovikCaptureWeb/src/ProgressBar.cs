@@ -173,8 +173,9 @@ namespace Obnovik.CaptureWeb
             p.Y = Screen.PrimaryScreen.WorkingArea.Height - this.Height - MARGIN_BOTTOM;
             Location = p;
 
-            // A reused window gets a full hide countdown again.
+            // A reused window gets a full hide countdown again; End stopped the countdown.
             _WaitTime = HIDE_WAIT_TIME;
+            timerCheck.Enabled = true;
 
             Logger.GetRoot().Info("信息提示窗口初始化完成，进度提示开始。");
         }
@@ -208,13 +209,18 @@ namespace Obnovik.CaptureWeb
             }
 
             Logger.GetRoot().Debug("提示窗口关闭前的信息提示。");
-            SetMessage();
+            // End runs on a worker thread: the label, the timer and the window are changed on the
+            // thread that made them.
+            Invoke(new MethodInvoker(SetMessage));
 
             Logger.GetRoot().Debug("提示窗口即将关闭：" + closeWaitTime + "s");
 
             // The countdown is stopped so it cannot hide the window while the final message shows.
-            this.timerCheck.Enabled = false;
-            base.Show();
+            Invoke(new MethodInvoker(delegate
+            {
+                this.timerCheck.Enabled = false;
+                base.Show();
+            }));
 
             // This blocks the calling thread for one second per count and then for the whole
             // fade-out; End returns only after the window is hidden.
@@ -279,7 +285,7 @@ namespace Obnovik.CaptureWeb
         private void HideWindow()
         {
             double tempOpacity = HIDE_START_OPACITY;
-            Opacity = tempOpacity;
+            Invoke(new MethodInvoker(delegate { Opacity = tempOpacity; }));
 
             double interval = HIDE_OPACITY_INTERVAL;
             // Only NG and URL_EMPTY take the error step; URL_INVALID and NOT_LOGIN fade at the
@@ -297,14 +303,14 @@ namespace Obnovik.CaptureWeb
             {
                 System.Threading.Thread.Sleep(HIDE_TIME_INTERVAL);
                 tempOpacity -= interval;
-                Opacity = tempOpacity;
+                Invoke(new MethodInvoker(delegate { Opacity = tempOpacity; }));
                 Logger.GetRoot().Debug("正在隐藏提示窗口: Opacity=" + Opacity
                     + ", interval=" + interval + ", tempOpacity=" + tempOpacity);
             }
             Logger.GetRoot().Debug("结束隐藏提示窗口: Opacity=" + Opacity
                 + ", interval=" + interval + ", tempOpacity=" + tempOpacity);
             // End runs on a worker thread; Mono's WinForms hangs when a window is hidden from a
-            // thread other than the one that made it.
+            // thread other than the one that made it. The opacity above goes the same way.
             Invoke(new MethodInvoker(Hide));
         }
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -176,13 +177,19 @@ namespace Obnovik.Tests
             Assert.True(ui.IsAlive);
             Button save = (Button)capture.Controls.Find("btCapture", true)[0];
             Control title = capture.Controls.Find("txtTitle", true)[0];
+            // 提示窗口的结束消息由工作线程的 End 发出，也要在界面线程上写入
+            Form bar = (Form)typeof(Capture).GetField("_ProgressBar", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(capture);
+            List<Thread> writers = new List<Thread>();
             capture.Invoke(new MethodInvoker(() =>
             {
                 Assert.False(save.Enabled);
+                bar.Controls.Find("lbTooltip", true)[0].TextChanged += (s, e) => writers.Add(Thread.CurrentThread);
                 title.Text = "Typed";
                 save.PerformClick();
             }));
             Assert.True(ui.Join(60000));
+            Assert.Equal(2, writers.Count);
+            Assert.All(writers, t => Assert.Same(ui, t));
 
             string clip = Assert.Single(Directory.GetFiles(CommonDefine.GetDataPath(), "*.clip"));
             Assert.EndsWith(" Typed.clip", clip);
