@@ -128,9 +128,9 @@ namespace Obnovik.PCPlugin.Util
             using (StreamReader sr = new StreamReader(filename, code_type))
             {
                 String content = sr.ReadToEnd();
-                // BodyName is passed back into GetEncoding, so the text is re-encoded with the
-                // same encoding it was read with.
-                string encode = EncodeBase64(code_type.BodyName, content);
+                // WebName is passed back into GetEncoding, so the text is re-encoded with the
+                // same encoding it was read with (BodyName may name another one).
+                string encode = EncodeBase64(code_type.WebName, content);
                 return encode;
             }
         }

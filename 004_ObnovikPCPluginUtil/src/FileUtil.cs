@@ -281,9 +281,9 @@ namespace Obnovik.PCPlugin.Util
             DirectoryInfo source = new DirectoryInfo(srcDir);
             DirectoryInfo target = new DirectoryInfo(tgtDir);
 
-            // The prefix test also blocks sibling paths such as "C:\a" to "C:\ab". Copying into
-            // itself would otherwise recurse without end.
-            if (target.FullName.StartsWith(source.FullName, StringComparison.CurrentCultureIgnoreCase))
+            // Both paths end in a separator for the prefix test, so a sibling such as "C:\ab" may take a
+            // copy of "C:\a". Copying into itself would otherwise recurse without end.
+            if ((target.FullName.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar).StartsWith(source.FullName.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.CurrentCultureIgnoreCase))
             {
                 throw new Exception("父目录不能拷贝到子目录！");
             }
@@ -368,13 +368,13 @@ namespace Obnovik.PCPlugin.Util
             {
                 // For a single file the entry name is relative to its own folder, so only the file
                 // name is stored.
-                CompressZip(new string[] { sourceFileOrDir }, destFileName, directory);
+                CompressZip(new string[] { file.FullName }, destFileName, directory);
             }
             else if (Directory.Exists(sourceFileOrDir))
             {
                 // includeDir keeps the folder name as the top entry by cutting at the parent
                 // folder. Otherwise entries are relative to the folder itself.
-                CompressZip(GetFileList(sourceFileOrDir).ToArray(), destFileName, includeDir ? file.DirectoryName : file.FullName);
+                CompressZip(GetFileList(file.FullName).ToArray(), destFileName, includeDir ? file.DirectoryName : file.FullName);
             }
             else
             {
@@ -475,8 +475,9 @@ namespace Obnovik.PCPlugin.Util
 
                     if (ze.IsFile)
                     {
-                        // File.Create needs the parent folder to exist. That works only when the
-                        // archive lists directory entries before their files.
+                        // File.Create needs the parent folder to exist, and an archive need not list
+                        // directory entries before their files, so the folder is created here.
+                        Directory.CreateDirectory(Path.GetDirectoryName(entryFullPath));
                         using (FileStream output = File.Create(entryFile))
                         {
                             int size = 2048;
@@ -495,6 +496,7 @@ namespace Obnovik.PCPlugin.Util
                                     break;
                                 }
                             }
+                            input.Close();
                             output.Close();
                         }
                     }
@@ -533,6 +535,7 @@ namespace Obnovik.PCPlugin.Util
             int totalHeight = 0;
             foreach (var image in imageList)
             {
+                totalWith = Math.Max(totalWith, image.Width);
                 totalHeight += image.Height;
             }
 
@@ -588,15 +591,17 @@ namespace Obnovik.PCPlugin.Util
         public static void SaveThumbnailImage(string sourceFile, string destFile, Size destSize)
         {
             Rectangle tempRect = new Rectangle(0, 0, destSize.Width, destSize.Height);
-            // This bitmap is replaced by the result below without being disposed.
+            // This bitmap is disposed before the result below replaces it.
             Image tempImage = new Bitmap(tempRect.Width, tempRect.Height);
             using (Bitmap sourceImage = new Bitmap(sourceFile))
             {
+                tempImage.Dispose();
                 tempImage = GetThumbnailImage(sourceImage, destSize);
             }
-            // Always written as JPEG, whatever the extension of destFile. The thumbnail itself is
-            // not disposed after saving.
+            // Always written as JPEG, whatever the extension of destFile. The thumbnail is disposed
+            // after saving.
             tempImage.Save(destFile, ImageFormat.Jpeg);
+            tempImage.Dispose();
         }
 
         /// <summary>

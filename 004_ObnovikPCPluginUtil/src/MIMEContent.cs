@@ -264,6 +264,13 @@ namespace Obnovik.PCPlugin.Util
                             File.WriteAllText(SavedFilePath, Content, SavedFileEncoding);
                             break;
                         default:
+                            // Other media types (fonts, scripts) are not decoded above, so base64 is
+                            // turned into the file's bytes here.
+                            if (ContentTransferEncoding == MHtmlParser.CONTENT_TRANSFER_ENCODING_BASE64)
+                            {
+                                File.WriteAllBytes(SavedFilePath, Convert.FromBase64String(Content));
+                                break;
+                            }
                             File.WriteAllText(SavedFilePath, Content, SavedFileEncoding);
                             break;
                     }
@@ -285,7 +292,11 @@ namespace Obnovik.PCPlugin.Util
                     // The replacement path is taken relative to basePath plus one separator: for
                     // example, a basePath of "C:\out" and a saved path of "C:\out\files\a.png"
                     // give "files\a.png".
-                    Content = Content.Replace(content.ContentLocation, content.SavedFilePath.Substring(basePath.Length + 1));
+                    // A part without a location has no link in this page to rewrite.
+                    if (!string.IsNullOrEmpty(content.ContentLocation))
+                    {
+                        Content = Content.Replace(content.ContentLocation, content.SavedFilePath.Substring(basePath.Length + 1));
+                    }
                 }
                 File.WriteAllText(SavedFilePath, Content, SavedFileEncoding);
             }

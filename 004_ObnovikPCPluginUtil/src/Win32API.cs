@@ -63,7 +63,7 @@ namespace Obnovik.PCPlugin.Util
         /// a null value removes the key.
         /// </summary>
         [DllImport("kernel32")]//返回0表示失败，非0为成功
-        public static extern long WritePrivateProfileString(string section, string key,
+        public static extern int WritePrivateProfileString(string section, string key,
             string val, string filePath);//写ini配置文件 
         /// <summary>
         /// Returns the count of characters copied, so size must match the StringBuilder capacity or

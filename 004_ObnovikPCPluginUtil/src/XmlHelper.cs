@@ -119,6 +119,11 @@ namespace Obnovik.PCPlugin.Util
             xmlDoc.Load(path);
             XmlNode xn = xmlDoc.SelectSingleNode(node);
             XmlElement xe = (XmlElement)xn;
+            // A path that finds no node changes nothing.
+            if (xn == null)
+            {
+                return;
+            }
             if (attribute.Equals(""))
             {
                 xn.ParentNode.RemoveChild(xn);
@@ -157,9 +162,8 @@ namespace Obnovik.PCPlugin.Util
             {
                 if (xl.NodeType == XmlNodeType.Element && xl.Name == childNode)
                 {
-                    // A matching element without the filter attribute throws, because the indexer
-                    // returns null.
-                    if (xl.Attributes != null && xl.Attributes[attribute].Value == attributeValue)
+                    // A matching element without the filter attribute is skipped.
+                    if (xl.Attributes != null && xl.Attributes[attribute] != null && xl.Attributes[attribute].Value == attributeValue)
                     {
                         return xl;
                     }

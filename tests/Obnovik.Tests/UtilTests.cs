@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Text;
 using ICSharpCode.SharpZipLib.Zip;
 using Obnovik.PCPlugin.Util;
 using Xunit;
@@ -45,14 +47,83 @@ namespace Obnovik.Tests
             Directory.CreateDirectory(Path.Combine(clip, "empty"));
             File.WriteAllText(Path.Combine(clip, "a.txt"), "a");
             File.WriteAllText(Path.Combine(clip, "sub", "b.txt"), "b");
+            // 相对路径：从当前目录回到根目录
+            string relative = string.Concat(Enumerable.Repeat("../", Environment.CurrentDirectory.Split('/').Length)) + clip.TrimStart('/');
 
             FileUtil.CompressZip(clip, clip + ".bak");
+            FileUtil.CompressZip(relative, clip + ".rel");
+            FileUtil.CompressZip(Path.Combine(relative, "a.txt"), clip + ".one");
 
-            using (ZipFile zip = new ZipFile(clip + ".bak"))
+            foreach (string file in new[] { clip + ".bak", clip + ".rel" })
             {
-                Assert.Equal(new[] { "a.txt", "empty/", "sub/b.txt" },
-                    zip.Cast<ZipEntry>().Select(e => e.Name).OrderBy(n => n, StringComparer.Ordinal));
+                using (ZipFile zip = new ZipFile(file))
+                {
+                    Assert.Equal(new[] { "a.txt", "empty/", "sub/b.txt" },
+                        zip.Cast<ZipEntry>().Select(e => e.Name).OrderBy(n => n, StringComparer.Ordinal));
+                }
             }
+            using (ZipFile zip = new ZipFile(clip + ".one"))
+            {
+                Assert.Equal("a.txt", zip[0].Name);
+            }
+            // 压缩包里没有 sub/ 目录项
+            FileUtil.UncompressZip(clip + ".bak", clip + ".out");
+            Assert.Equal("b", File.ReadAllText(Path.Combine(clip + ".out", "sub", "b.txt")));
+        }
+
+        [Fact]
+        public void CopyDirectory_CopiesToASiblingWhoseNameStartsWithTheSourceName()
+        {
+            string dir = NewTempDir();
+            Directory.CreateDirectory(Path.Combine(dir, "a"));
+            File.WriteAllText(Path.Combine(dir, "a", "f.txt"), "f");
+
+            FileUtil.CopyDirectory(Path.Combine(dir, "a"), Path.Combine(dir, "ab"));
+
+            Assert.Equal("f", File.ReadAllText(Path.Combine(dir, "ab", "f.txt")));
+            Assert.Throws<Exception>(() => FileUtil.CopyDirectory(Path.Combine(dir, "a"), Path.Combine(dir, "a", "sub")));
+        }
+
+        [Fact]
+        public void MergeImages_StacksImagesOnACanvasAsWideAsTheWidest()
+        {
+            Bitmap wide = new Bitmap(20, 5);
+            using (Graphics g = Graphics.FromImage(wide))
+            {
+                g.Clear(Color.Red);
+            }
+
+            using (Bitmap merged = (Bitmap)FileUtil.MergeImages(new List<Image> { new Bitmap(10, 5), wide }))
+            {
+                Assert.Equal(new Size(20, 10), merged.Size);
+                Assert.Equal(Color.Red.ToArgb(), merged.GetPixel(15, 7).ToArgb());
+            }
+        }
+
+        [Fact]
+        public void FileToBase64String_EncodesTheFileInItsOwnEncoding()
+        {
+            string file = Path.Combine(NewTempDir(), "style.css");
+            Encoding ansi = Encoding.GetEncoding("windows-1252");
+            File.WriteAllText(file, "price € “q”", ansi);
+
+            Assert.Equal(File.ReadAllBytes(file), Convert.FromBase64String(Base64.FileToBase64String(file, ansi)));
+        }
+
+        [Fact]
+        public void MIMEContentSave_WritesBinaryPartsAndPartsWithoutLocation()
+        {
+            string dir = NewTempDir();
+            string mhtml = "From: <Saved>\r\nMIME-Version: 1.0\r\nContent-Type: multipart/related;\r\n\ttype=\"text/html\";\r\n\tboundary=\"b\"\r\n\r\n"
+                + "--b\r\nContent-Type: text/html\r\nContent-Transfer-Encoding: 8bit\r\nContent-Location: http://x/a.html\r\n\r\n<link href=\"http://x/f.woff\">\r\n"
+                + "--b\r\nContent-Type: application/font-woff\r\nContent-Transfer-Encoding: base64\r\nContent-Location: http://x/f.woff\r\n\r\nAAEC/w==\r\n"
+                + "--b\r\nContent-Type: text/css\r\nContent-Transfer-Encoding: 8bit\r\n\r\nb{}\r\n--b--\r\n";
+            MHtmlParser.Parse("data:;base64," + Convert.ToBase64String(Encoding.UTF8.GetBytes(mhtml)));
+
+            MHtmlParser.GetParser().MainContent.Save(dir);
+
+            Assert.Equal(new byte[] { 0, 1, 2, 255 }, File.ReadAllBytes(Path.Combine(dir, "files", "f.woff")));
+            Assert.Contains("href=\"files/f.woff\"", File.ReadAllText(Path.Combine(dir, "a.html")));
         }
 
         [Fact]
