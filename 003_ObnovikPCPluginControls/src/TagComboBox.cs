@@ -713,8 +713,9 @@ DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
                     
 
                     // _OldText was captured at KeyDown, so keys that leave the text unchanged
-                    // (Right, Shift and so on) skip refiltering.
-                    if (str != _OldText)
+                    // (Right, Shift and so on) skip refiltering. A typed space that is stripped
+                    // again still differs from Text, so it is taken out of the box.
+                    if (str != _OldText || str != Text)
                     {
                         this.Text = str;
                         // Stripping spaces can shorten the text below the caret. For example, "a
@@ -1270,6 +1271,7 @@ DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
             // Text too long for the row is cut with an ellipsis instead of overflowing.
             strFmt.Trimming = StringTrimming.EllipsisCharacter;//value out of bounds
             e.Graphics.DrawString(text, this.Font, Brushes.Black, textRect, strFmt);
+            strFmt.Dispose();
         }
 
         private void OnMeasureItem(System.Windows.Forms.MeasureItemEventArgs e)
@@ -1434,7 +1436,8 @@ DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
             // control height.
             Rectangle rect = new Rectangle(this.Left, this.Top+this.Height, f.Width, this.Height + height);
             Logger.GetRoot().Debug("List Rectangle: "+rect.ToString());
-            return rect.Contains(f.PointToClient(Control.MousePosition));
+            // The rectangle is in the parent's coordinates, so the pointer is taken into them too.
+            return rect.Contains(this.Parent.PointToClient(Control.MousePosition));
         }
 
         /// <summary>
@@ -1491,6 +1494,11 @@ DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
             if (disposing && (components != null))
             {
                 components.Dispose();
+            }
+            // The pop-up form is no child of this control, so it is disposed here, with its list.
+            if (disposing)
+            {
+                f.Dispose();
             }
             base.Dispose(disposing);
         }

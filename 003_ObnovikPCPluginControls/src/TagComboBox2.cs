@@ -340,6 +340,9 @@ namespace Obnovik.PCPlugin.Controls
                     TagNode node = null;
                     if (this._PrevTag != null)
                     {
+                        // A box that had this one as its next box lets go of it.
+                        if (oldPrevTag != null && oldPrevTag._NextTag == this)
+                            oldPrevTag._NextTag = null;
                         this._PrevTag._NextTag = this;
                         // The parent's node is resolved from its current Text. If that text
                         // matches no child, this box gets an empty list.

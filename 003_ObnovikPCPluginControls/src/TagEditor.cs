@@ -47,14 +47,15 @@ namespace Obnovik.PCPlugin.Controls
             }
             set
             {
-                // Does nothing before the first drop-down exists. Otherwise it gives every level
-                // the same text.
-                if (_TagControls.Count > 0)
+                // Gives each level its part of the path: "A/B" gives "A" to the first level and "B"
+                // to the level that "A" opens. A level the path needs is added, the first one too
+                // before the editor has loaded; a level past the path gets the prompt.
+                string[] tags = value.Split(new string[] { TAG_SPLIT }, StringSplitOptions.None);
+                for (int i = 0; i < tags.Length || i < _TagControls.Count; i++)
                 {
-                    foreach (Control c in _TagControls.ToArray())
-                    {
-                        c.Text = value;
-                    }
+                    if (i == _TagControls.Count)
+                        this.AddTagList(i == 0 ? null : (TagComboBox2)_TagControls[i - 1]);
+                    _TagControls[i].Text = i < tags.Length ? tags[i] : "请输入分类名";
                 }
             }
         }

@@ -240,7 +240,7 @@ namespace Obnovik.PCPlugin.Controls
         public new Color ForeColor
         {
             get{return this._foreColor;}
-            set{this._foreColor = value;}
+            set{this._foreColor = value; txt.ForeColor = value;}
         }
 
         [Browsable(true), Category("外观"), Description("鼠标形状")]

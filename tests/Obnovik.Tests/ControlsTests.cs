@@ -52,9 +52,13 @@ namespace Obnovik.Tests
                 using (Form form = new Form())
                 {
                     TagEditor editor = new TagEditor();
+                    TagEditor early = new TagEditor();
+                    early.Text = "工作/项目B";
                     form.Controls.Add(editor);
+                    form.Controls.Add(early);
                     form.Show();
                     Application.DoEvents();
+                    Assert.Equal("工作/项目B", early.Text);
 
                     TagComboBox2 root = editor.Controls.OfType<TagComboBox2>().Single();
                     Assert.Equal(new[] { "工作", "生活" }, Names(root.Items));
@@ -62,6 +66,8 @@ namespace Obnovik.Tests
                     Assert.Equal(new[] { "项目A", "项目B" }, Names(root.NextTag.Items));
                     root.NextTag.Text = "项目A";
                     Assert.Equal("工作/项目A", editor.Text);
+                    editor.Text = "工作";
+                    Assert.Equal("工作", editor.Text);
                     editor.Text = "无分类";
                     Assert.Equal("", editor.Text);
                 }
@@ -78,6 +84,8 @@ namespace Obnovik.Tests
             using (Form form = new Form())
             {
                 TagComboBox combo = new TagComboBox();
+                combo.Location = new Point(200, 60);
+                combo.AllowSpace = false;
                 Bitmap image = new Bitmap(4, 4);
                 ArrayList items = new ArrayList();
                 foreach (string s in new[] { "Apple", "apricot", "Banana", "grape" })
@@ -86,11 +94,26 @@ namespace Obnovik.Tests
                 form.Controls.Add(combo);
                 form.Show();
                 Application.DoEvents();
-                TextBox box = combo.Controls.OfType<TagTextBox>().Single().Controls.OfType<TextBox>().Single();
+                TagTextBox tagText = combo.Controls.OfType<TagTextBox>().Single();
+                TextBox box = tagText.Controls.OfType<TextBox>().Single();
+                tagText.ForeColor = Color.Red;
+                Assert.Equal(Color.Red, box.ForeColor);
+                Form popup = (Form)typeof(TagComboBox).GetField("f", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(combo);
+                ListBox list = popup.Controls.OfType<ListBox>().Single();
 
+                // The pointer rests where the list opens, so the list stays open when it gets a MouseLeave.
+                Cursor.Position = combo.PointToScreen(new Point(5, combo.Height + 5));
                 Press(box, Keys.A, "a");
                 Press(box, Keys.P, "aP");
+                Press(box, Keys.Space, "aP ");
+                Assert.Equal("aP", combo.Text);
                 Assert.Equal(new[] { "Apple", "apricot" }, Names(combo.Items));
+                Call(list, "OnMouseLeave", EventArgs.Empty);
+                Assert.True(popup.Visible);
+                // Off the list, below and right of it, the list closes.
+                Cursor.Position = popup.PointToScreen(new Point(combo.Left + 10, combo.Bottom + 5));
+                Call(list, "OnMouseLeave", EventArgs.Empty);
+                Assert.False(popup.Visible);
                 Press(box, Keys.Down, null);
                 Press(box, Keys.Enter, null);
                 Assert.Equal("Apple", combo.Text);
