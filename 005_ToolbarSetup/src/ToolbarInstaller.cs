@@ -134,6 +134,7 @@ namespace ToolbarSetup
                         if (rk != null)
                         {
                             obj = rk.GetValue(guid);
+                            rk.Close();
                         }
                         // The helper runs when the machine-wide value is missing or holds a
                         // different name. It is started without waiting, so its result is never
@@ -222,9 +223,9 @@ namespace ToolbarSetup
                 sw.WriteLine("srcLocation = re.Replace(srcLocation, \"$1$1\")");
                 sw.WriteLine("srcTitle = re.Replace(srcTitle, \"$1$1\")");
                 sw.WriteLine("set shell = CreateObject(\"Wscript.Shell\")");
-                // Produces: shell.Exec "<plugin>WebCatcher.exe 2 ""url"" ""title""", where the
+                // Produces: shell.Exec """<plugin>WebCatcher.exe"" 2 ""url"" ""title""", where the
                 // doubled quotes are VBScript's escape for a single quote.
-                string cmd = "shell.Exec \"" + _Program + " 2 \"\"\" & srcLocation & \"\"\" \"\"\" & srcTitle & \"\"\"\"";
+                string cmd = "shell.Exec \"\"\"" + _Program + "\"\" 2 \"\"\" & srcLocation & \"\"\" \"\"\" & srcTitle & \"\"\"\"";
                 sw.WriteLine(cmd);
                 sw.WriteLine("</script>");
             }
@@ -381,7 +382,14 @@ namespace ToolbarSetup
                 {
                     // DeleteSubKey throws when the key is missing. That error is logged as a
                     // failure.
-                    rk.DeleteSubKey(menuName);
+                    try
+                    {
+                        rk.DeleteSubKey(menuName);
+                    }
+                    finally
+                    {
+                        rk.Close();
+                    }
                 }
             }
             catch (Exception e)

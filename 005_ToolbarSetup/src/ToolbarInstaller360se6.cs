@@ -38,8 +38,14 @@ namespace ToolbarSetup {
                 RegistryKey rk = Registry.LocalMachine.OpenSubKey(REG_360SE6_EXTENSIONS_PATH, RegistryKeyPermissionCheck.ReadWriteSubTree);
                 if (rk != null)
                 {
-                    rk.DeleteSubKey(GetExtensionID());
-                    rk.Close();
+                    try
+                    {
+                        rk.DeleteSubKey(GetExtensionID());
+                    }
+                    finally
+                    {
+                        rk.Close();
+                    }
                 }
             }
             catch (Exception e)

@@ -64,12 +64,33 @@ namespace ToolbarSetup {
         {
             try
             {
-                // Only the machine-wide key is removed here. A per-user fallback entry written by
-                // Install stays in place.
+                // The machine-wide key is removed here, the per-user fallback entry written by
+                // Install below.
                 RegistryKey rk = Registry.LocalMachine.OpenSubKey(REG_CHROME_EXTENSIONS_PATH, RegistryKeyPermissionCheck.ReadWriteSubTree);
                 if (rk != null)
                 {
-                    rk.DeleteSubKey(GetExtensionID());
+                    try
+                    {
+                        rk.DeleteSubKey(GetExtensionID());
+                    }
+                    finally
+                    {
+                        rk.Close();
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                Logger.GetRoot().Error("卸载Chrome插件出错。", e);
+                Console.WriteLine(e.Message);
+            }
+            // 安装时改为注册到CurrentUser的键
+            try
+            {
+                RegistryKey rk = Registry.CurrentUser.OpenSubKey(REG_CHROME_EXTENSIONS_PATH, RegistryKeyPermissionCheck.ReadWriteSubTree);
+                if (rk != null)
+                {
+                    rk.DeleteSubKey(GetExtensionID(), false);
                     rk.Close();
                 }
             }

@@ -66,7 +66,7 @@ namespace Obnovik.Tests
             Assert.Equal(3, Value(Registry.CurrentUser, @"SOFTWARE\Microsoft\Internet Explorer\Low Rights\ElevationPolicy\" + Guid_, "Policy"));
             string script = (string)Value(Registry.CurrentUser, @"Software\Microsoft\Internet Explorer\MenuExt\添加到云帆网摘", "");
             Assert.Equal(Toolbar.CommonDefine.GetPluginPath() + "geturl.htm", script);
-            Assert.Contains("WebCatcher.exe 2 \"\"\" & srcLocation & \"\"\" \"\"\" & srcTitle", File.ReadAllText(script));
+            Assert.Contains("shell.Exec \"\"\"" + Toolbar.CommonDefine.GetPluginPath() + "WebCatcher.exe\"\" 2 \"\"\" & srcLocation & \"\"\" \"\"\" & srcTitle", File.ReadAllText(script));
         }
 
         [Fact]
@@ -121,6 +121,21 @@ namespace Obnovik.Tests
             Assert.Equal("1.2.0.3", Value(Registry.LocalMachine, key, "version"));
             new ToolbarInstallerChrome().Uninstall(null);
             Assert.Null(Registry.LocalMachine.OpenSubKey(key));
+
+            // HKLM里放一个文件挡住扩展的键：安装改为注册到CurrentUser，卸载也要删掉它
+            string block = Path.Combine(Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH"), "LocalMachine", "software", "google", "chrome", "extensions", Id);
+            File.WriteAllText(block, "");
+            try
+            {
+                new ToolbarInstallerChrome().Install(null);
+                Assert.Equal("1.2.0.3", Value(Registry.CurrentUser, key, "version"));
+                new ToolbarInstallerChrome().Uninstall(null);
+                Assert.Null(Registry.CurrentUser.OpenSubKey(key));
+            }
+            finally
+            {
+                File.Delete(block);
+            }
         }
 
         [Fact]
