@@ -120,8 +120,7 @@ namespace Obnovik.PCPlugin.Common.CaptureWeb
             // The file must exist with its root element before the inserts below, which address
             // nodes under /DocumentProperties.
             CreateDocumentXML(fName);
-            // Inserts add child elements to whatever is already there; saving twice into the same
-            // directory appends a second set of Title and date nodes.
+            // Inserts add child elements to the root that CreateDocumentXML has just written.
             XmlHelper.Insert(fName, CONFIG_ROOT, TAG_TITLE, "", Title);
             XmlHelper.Insert(fName, CONFIG_ROOT, TAG_DATECREATED, "", DateCreated);
             XmlHelper.Insert(fName, CONFIG_ROOT, TAG_DATEMODIFIED, "", DateModified);
@@ -131,7 +130,8 @@ namespace Obnovik.PCPlugin.Common.CaptureWeb
         }
         private void CreateDocumentXML(string filename)
         {
-            // An existing file is left untouched and reused as the base for the inserts.
+            // A file from an earlier save is removed, so the inserts start from the bare root again.
+            File.Delete(filename);
             if (!File.Exists(filename))
             {
                 // StreamWriter without an encoding writes UTF-8, which matches the encoding named

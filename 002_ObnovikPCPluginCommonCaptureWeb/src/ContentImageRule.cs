@@ -15,6 +15,7 @@ namespace Obnovik.PCPlugin.Common.CaptureWeb
 
         public override void SearchContent(mshtml.HTMLDocument doc)
         {
+            _ContentImageUrl = null;
             // An id lookup takes the first match only and reads the image from the element
             // directly, without SearchValue.
             if (!string.IsNullOrEmpty(HtmlID))

@@ -312,8 +312,8 @@ namespace Obnovik.PCPlugin.Common.CaptureWeb
                     break;
             }
             // A match is refined by the child key, using that key's own FindType, until the chain
-            // ends or nothing is found.
-            if (reEle != null && key.Child != null)
+            // ends or nothing is found. A sibling match was already refined by the call above.
+            if (reEle != null && key.Child != null && findType != ContentFindType.Sibling)
             {
                 return GetElement(reEle, key.FindType, key.Child);
             }

@@ -82,6 +82,9 @@ namespace Obnovik.PCPlugin.Common.CaptureWeb
         /// <param name="doc">要搜索的HTMLDocument对象。</param>
         public void SearchContent(HTMLDocument doc)
         {
+            // 清除上一个文档的结果
+            _ContentText = null;
+            _ContentImageUrl = null;
             // A null document url skips the site rules and uses only the global rule.
             WebsiteRule rule = GetWebsiteRules(doc.url);
             if (rule != null)

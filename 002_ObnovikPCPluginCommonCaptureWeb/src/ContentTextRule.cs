@@ -15,6 +15,7 @@ namespace Obnovik.PCPlugin.Common.CaptureWeb
 
         public override void SearchContent(mshtml.HTMLDocument doc)
         {
+            _ContentText = null;
             if (!string.IsNullOrEmpty(HtmlID))
             {
                 mshtml.IHTMLElement tmpEle = doc.getElementById(HtmlID);

@@ -152,12 +152,14 @@ namespace Obnovik.PCPlugin.Common.CaptureWeb
             set { _ContentImageUrl = value; }
         }
         /// <summary>
-        /// Parse is not reset first: fields such as _IsSelected and the IFrames list keep values
-        /// from any earlier parse, and frames are appended again.
+        /// The selection and the IFrames list of any earlier parse are reset first.
         /// </summary>
         private void Init(HTMLDocument document)
         {
             _Document = document;
+            _IsSelected = false;
+            _SelectedDocument = null;
+            _IFrames = new List<HtmlIFrame>();
             Parse();
         }
         /// <summary>
@@ -209,8 +211,7 @@ namespace Obnovik.PCPlugin.Common.CaptureWeb
 
                 if (IsSelected)
                 {
-                    // When a frame supplied the selection this branch is decided before frames are
-                    // scanned, so the URI is the top document's.
+                    // A selection found in a frame below sets the URI again to that frame's.
                     _Uri = new Uri(SelectedDocument.url);
                 }
                 else
@@ -257,6 +258,7 @@ namespace Obnovik.PCPlugin.Common.CaptureWeb
                                 // a later frame's selection replaces an earlier one.
                                 this._IsSelected = true;
                                 SelectedDocument = hif.HtmlDoc.SelectedDocument;
+                                _Uri = hif.HtmlDoc.Uri;
                             }
                             IFrames.Add(hif);
                         }

@@ -51,7 +51,7 @@ namespace Obnovik.PCPlugin.Common.CaptureWeb
 		{
             Logger.GetRoot().Debug("初始化clip文件夹");
             
-			_ClipPathName = StringUtil.GetTimeStr4Base64() + " " + _Title + ".clip";
+			_ClipPathName = StringUtil.GetTimeStr4Base64() + " " + FileUtil.GetValidFileName(_Title).Replace('\\', ' ') + ".clip";
 			
 		    _ClipFullPath = _DefaultSavePath + @"\" + (_Tags != "" ? _Tags + @"\" : "") + _ClipPathName;
 

@@ -106,8 +106,9 @@ namespace Obnovik.PCPlugin.Common.CaptureWeb
         }
 
         /// <summary>
-        /// Also removes the saved page file, the image stream file and the MHTML parser's working
-        /// folder. Each removal has its own try block so one failure does not stop the rest.
+        /// Also removes the saved page file, the image stream file with its temporary JPEG and the
+        /// MHTML parser's working folder. Each removal has its own try block so one failure does
+        /// not stop the rest.
         /// </summary>
         public override void Close()
         {
@@ -129,6 +130,7 @@ namespace Obnovik.PCPlugin.Common.CaptureWeb
                 if (_ImageStreamFilePath != null)
                 {
                     File.Delete(_ImageStreamFilePath);
+                    File.Delete(_ImageStreamFilePath + ".jpg");
                 }
             }
             catch (Exception e)

@@ -132,6 +132,7 @@ namespace Obnovik.PCPlugin.Common.CaptureWeb
         public void SearchContentText(mshtml.HTMLDocument doc)
         {
             // Text rules run in file order and stop at the first non-empty text.
+            _ContentText = null;
             if (TextRules != null && TextRules.Count > 0)
             {
                 foreach (ContentRule rule in TextRules)
@@ -139,8 +140,6 @@ namespace Obnovik.PCPlugin.Common.CaptureWeb
                     rule.SearchContent(doc);
                     if (!string.IsNullOrEmpty(rule.ContentText))
                     {
-                        // When no rule finds anything the previous ContentText is kept, not
-                        // cleared.
                         _ContentText = rule.ContentText;
                         break;
                     }
@@ -153,6 +152,7 @@ namespace Obnovik.PCPlugin.Common.CaptureWeb
         /// <param name="doc">要查找的HTMLDocument对象。</param>
         public void SearchContentImageUrl(mshtml.HTMLDocument doc)
         {
+            _ContentImageUrl = null;
             if (ImageRules != null && ImageRules.Count > 0)
             {
                 foreach (ContentRule rule in ImageRules)

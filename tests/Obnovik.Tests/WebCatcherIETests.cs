@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Text;
 using System.Threading;
@@ -94,6 +95,25 @@ namespace Obnovik.Tests
         }
 
         [Fact]
+        public void Type1_NamesFromTheTitleAndFromResourceUrlsStayInTheirFolders()
+        {
+            using (Bitmap bmp = new Bitmap(8, 8))
+            {
+                bmp.Save(Path.Combine(_Dir, "p.png"), ImageFormat.Png);
+            }
+            string page = Path.Combine(_Dir, "x", "y", "c.html");
+            Directory.CreateDirectory(Path.GetDirectoryName(page));
+            // 标题里的反斜杠；图片地址最后一个“/”之后的“..\”
+            File.WriteAllText(page, "<html><head><title>AC\\DC</title></head><body><img src=\"img/..\\..\\..\\p.png\"></body></html>");
+            File.AppendAllText(Path.Combine(_Dir, "windows.txt"), "1004 " + new Uri(page).AbsoluteUri + " x/y/c.html\n");
+
+            CaptureAndSave("1", new Uri(page).AbsoluteUri, "AC\\DC", "1004");
+
+            Assert.EndsWith(" AC DC.clip", Assert.Single(Directory.GetFiles(CommonDefine.GetDataPath(), "*.clip")));
+            Assert.False(File.Exists(Path.Combine(CommonDefine.GetDataTempPath(), "p.png")));
+        }
+
+        [Fact]
         public void Type2_FindsTheWindowByUrl()
         {
             WebParser.InitArgs(new[] { "2", "http://news.example.com/a.html", "" });
@@ -129,12 +149,14 @@ namespace Obnovik.Tests
 
         private const string RULE_PAGE = "<html><body><div id=\"nav\">Menu</div><div id=\"main\">Main text.</div>"
             + "<div name=\"summary\">Summary text.</div><p>Plain.</p><p class=\"lead\">Lead text.</p>"
-            + "<div id=\"pic\"><img src=\"img/p.png\"></div></body></html>";
+            + "<div id=\"pic\"><img src=\"img/p.png\"><p>Caption.</p></div></body></html>";
 
         [Theory]
         [InlineData("<textrule id=\"main\"/>", "Main text.")]
         [InlineData("<textrule name=\"summary\"><key attrName=\"{div}\" attrValue=\"0\"/></textrule>", "Summary text.")]
         [InlineData("<textrule tagName=\"p\"><key attrName=\"class\" attrValue=\"LEAD\"/></textrule>", "Lead text.")]
+        [InlineData("<textrule id=\"nav\" findType=\"3\"><key attrName=\"{div}\" attrValue=\"3\" findType=\"4\">"
+            + "<key attrName=\"{p}\" attrValue=\"0\"/></key></textrule>", "Caption.")]
         public void ContentRule_FindsTextByIdNameOrTag(string rule, string text)
         {
             ContentRuler ruler = Rules("<website>" + rule + "</website>");
@@ -157,6 +179,12 @@ namespace Obnovik.Tests
             Assert.Equal("Main text.", news.ContentText);
             Assert.Equal("http://news.example.com/img/p.png", news.ContentImageUrl);
             Assert.Equal("Menu", other.ContentText);
+            // 同一个 ruler 再搜索别的网页，不留上一页的结果
+            news.SearchContent(new mshtml.HTMLDocumentClass(RULE_PAGE, "http://blog.example.org/a.html"));
+            Assert.Equal("Menu", news.ContentText);
+            news.SearchContent(new mshtml.HTMLDocumentClass("<html><body></body></html>", "http://blog.example.org/b.html"));
+            Assert.Null(news.ContentText);
+            Assert.Null(news.ContentImageUrl);
         }
     }
 }

@@ -219,8 +219,8 @@ namespace Obnovik.PCPlugin.Common.CaptureWeb.ContentXML
 					string type = HTML_TYPE_APP + HtmlUtil.PhpJsReco(arrJS[i]);
 					if (!this.SaveFileFromBuffer(arrJS[i], type))
 					{
-						int jsIndex = arrJS[i].ToLower().IndexOf(".js");
-						int phpIndex = arrJS[i].ToLower().IndexOf(".php");
+						int jsIndex = arrJS[i].ToLower().LastIndexOf(".js");
+						int phpIndex = arrJS[i].ToLower().LastIndexOf(".php");
 						int urlLength = arrJS[i].Length;
 
 						if ((jsIndex > 0 && jsIndex + 3 == urlLength) ||
@@ -255,7 +255,7 @@ namespace Obnovik.PCPlugin.Common.CaptureWeb.ContentXML
 				    if (!this.SaveFileFromBuffer(arrCss[i], type))
 				    {
                         Logger.GetRoot().Debug("QueryHttp:" + arrCss[i] + "\n");
-                        int cssIndex = arrCss[i].IndexOf(".css");
+                        int cssIndex = arrCss[i].LastIndexOf(".css");
                         int urlLength = arrCss[i].Length;
 
                         if (cssIndex > 0 && cssIndex + 4 == urlLength)
@@ -340,7 +340,7 @@ namespace Obnovik.PCPlugin.Common.CaptureWeb.ContentXML
 			if (string.IsNullOrEmpty(resourceUrl)) return;
 
 			int index = resourceUrl.LastIndexOf("/");
-            if(index < 0)
+            if(index < resourceUrl.LastIndexOf(@"\"))
                 index = resourceUrl.LastIndexOf(@"\");
 
 			string fileName = resourceUrl.Substring(index + 1);
