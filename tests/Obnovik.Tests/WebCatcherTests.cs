@@ -297,5 +297,37 @@ namespace Obnovik.Tests
             Assert.Contains("href=\"files\\s.css\"", rewritten);
             Assert.Contains("src=\"files\\p.png\"", rewritten);
         }
+
+        [Fact]
+        public void Archive_KeepsTheEncodingOfAWindows1252PageAndItsCss()
+        {
+            // windows-1252 的 BodyName 是 iso-8859-1，其中没有 €
+            Encoding cp1252 = Encoding.GetEncoding("windows-1252");
+            string html = "<html><head><meta charset=\"windows-1252\"><link rel=\"stylesheet\" href=\"s.css\"></head><body><p>5 \u20ac</p></body></html>";
+            string page = Path.Combine(_Dir, "page.html");
+            File.WriteAllText(page, html, cp1252);
+            File.WriteAllText(Path.Combine(_Dir, "s.css"), "p:after{content:\"\u20ac\"}", cp1252);
+            string eclip = Path.Combine(_Dir, "eclip");
+            Directory.CreateDirectory(eclip);
+            HtmlInfo info = new HtmlInfo();
+            info.CurrentUrl = new Uri(page).AbsoluteUri;
+            info.HtmlFullName = Path.Combine(eclip, "content.html");
+            info.ResourcePath = "files";
+            info.ResourceFullPath = Path.Combine(eclip, "files");
+            info.ContentXmlFullName = Path.Combine(eclip, "content.xml");
+            HtmlDoc doc = new HtmlDoc(new mshtml.HTMLDocumentClass(html, info.CurrentUrl));
+
+            new Archive(info, doc).Save();
+
+            XmlDocument xml = new XmlDocument();
+            xml.Load(info.ContentXmlFullName);
+            foreach (XmlNode res in xml.SelectNodes("/Archive/mainResource/ArchiveResource | /Archive/subresources/ArchiveResource"))
+            {
+                Func<string, byte[]> field = tag => Convert.FromBase64String(res.SelectSingleNode(tag).InnerText);
+                Encoding named = Encoding.GetEncoding(cp1252.GetString(field("textEncoding")));
+                Assert.Equal(cp1252.WebName, named.WebName);
+                Assert.Contains("\u20ac", named.GetString(field("data")));
+            }
+        }
     }
 }

@@ -163,13 +163,13 @@ namespace Obnovik.PCPlugin.Common.CaptureWeb.ContentXML
         private void WriteMainResource()
 		{
 			//编码HTML页面
-            String code = Base64.EncodeBase64(this._HtmlEncoding.BodyName, this._HtmlCode);
+            String code = Base64.EncodeBase64(this._HtmlEncoding.WebName, this._HtmlCode);
 
 			ArchiveResource ar = new ArchiveResource();
-			ar.Url = Base64.EncodeBase64(this._HtmlEncoding.BodyName,this._HtmlInfo.CurrentUrl);
-			ar.MimeType = Base64.EncodeBase64(this._HtmlEncoding.BodyName, "text/html");
-			ar.FrameName = Base64.EncodeBase64(this._HtmlEncoding.BodyName, this._ParentFrameName);
-			ar.TextEncoding = Base64.EncodeBase64(this._HtmlEncoding.BodyName, this._HtmlEncoding.BodyName);
+			ar.Url = Base64.EncodeBase64(this._HtmlEncoding.WebName,this._HtmlInfo.CurrentUrl);
+			ar.MimeType = Base64.EncodeBase64(this._HtmlEncoding.WebName, "text/html");
+			ar.FrameName = Base64.EncodeBase64(this._HtmlEncoding.WebName, this._ParentFrameName);
+			ar.TextEncoding = Base64.EncodeBase64(this._HtmlEncoding.WebName, this._HtmlEncoding.WebName);
 			ar.Data = code;
 
 			this.MainResource = new MainResource(ar);
@@ -298,9 +298,9 @@ namespace Obnovik.PCPlugin.Common.CaptureWeb.ContentXML
 						this._HtmlCode = this._HtmlCode.Replace(strSrc, fileRalativeName);
 
 						ArchiveResource ar = new ArchiveResource();
-						ar.Url = Base64.EncodeBase64(this._HtmlEncoding.BodyName, strSrc);
-						ar.MimeType = Base64.EncodeBase64(this._HtmlEncoding.BodyName, type);
-						ar.FrameName = Base64.EncodeBase64(this._HtmlEncoding.BodyName, "");
+						ar.Url = Base64.EncodeBase64(this._HtmlEncoding.WebName, strSrc);
+						ar.MimeType = Base64.EncodeBase64(this._HtmlEncoding.WebName, type);
+						ar.FrameName = Base64.EncodeBase64(this._HtmlEncoding.WebName, "");
 						if (type.IndexOf("image") != -1)
 						{
 							if (HtmlUtil.IsImage(fileFullName))
@@ -317,7 +317,7 @@ namespace Obnovik.PCPlugin.Common.CaptureWeb.ContentXML
 						else
 						{
                             ar.Data = Base64.FileToBase64String(fileFullName, this._HtmlEncoding);
-							ar.TextEncoding = Base64.EncodeBase64(this._HtmlEncoding.BodyName, this._HtmlEncoding.BodyName);
+							ar.TextEncoding = Base64.EncodeBase64(this._HtmlEncoding.WebName, this._HtmlEncoding.WebName);
 						}
 
 						this.SubResource = new SubResource(ar);
@@ -397,12 +397,12 @@ namespace Obnovik.PCPlugin.Common.CaptureWeb.ContentXML
 				Logger.GetRoot().Info("保存文件成功: " + resourceUrl + ".");
 				this._HtmlCode = this._HtmlCode.Replace(resourceUrl, fileRalativeName);
 				ArchiveResource ar =new ArchiveResource();
-				ar.Url = Base64.EncodeBase64(this._HtmlEncoding.BodyName, resourceUrl);
-				ar.MimeType = Base64.EncodeBase64(this._HtmlEncoding.BodyName, type);
-				ar.FrameName = Base64.EncodeBase64(this._HtmlEncoding.BodyName, "");
+				ar.Url = Base64.EncodeBase64(this._HtmlEncoding.WebName, resourceUrl);
+				ar.MimeType = Base64.EncodeBase64(this._HtmlEncoding.WebName, type);
+				ar.FrameName = Base64.EncodeBase64(this._HtmlEncoding.WebName, "");
 				if (type.IndexOf(HTML_TYPE_IMAGE) == 0)
 				{
-					ar.TextEncoding = Base64.EncodeBase64(this._HtmlEncoding.BodyName, "");
+					ar.TextEncoding = Base64.EncodeBase64(this._HtmlEncoding.WebName, "");
 					if (HtmlUtil.IsImage(fileFullName))
 					{
 						ar.Data = Base64.ImgToBase64String(fileFullName);
@@ -414,7 +414,7 @@ namespace Obnovik.PCPlugin.Common.CaptureWeb.ContentXML
 				}
 				else
 				{
-					ar.TextEncoding = Base64.EncodeBase64(this._HtmlEncoding.BodyName, this._HtmlEncoding.BodyName);
+					ar.TextEncoding = Base64.EncodeBase64(this._HtmlEncoding.WebName, this._HtmlEncoding.WebName);
                     ar.Data = Base64.FileToBase64String(fileFullName, this._HtmlEncoding);
 				}
 
