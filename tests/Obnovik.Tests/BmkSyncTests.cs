@@ -167,7 +167,7 @@ namespace Obnovik.Tests
                 try
                 {
                     string tmp = CommonDefine.GetChromeBookmarkFilePath() + ".tmp";
-                    File.WriteAllText(tmp, ChromeJson(Link(2, "Example") + "," + Folder(3, "News", Link(4, "Daily"))));
+                    File.WriteAllText(tmp, ChromeJson(Link(2, "Example") + "," + Folder(3, "News", Link(4, "Daily").Replace("}", ",\"date_added\":\"13348540800000000\"}"))));
                     File.Replace(tmp, CommonDefine.GetChromeBookmarkFilePath(), null);
                     WaitFor(() => watcher.CanUpdate);
                 }
@@ -180,12 +180,43 @@ namespace Obnovik.Tests
                 string outbox = Path.Combine(CommonDefine.GetPCDataPath(), "chrome.bmk");
                 Assert.Equal(new[] { "书签栏", "Example", "News", "Daily", "其他书签", "Docs" }, BmkNames(outbox));
                 Assert.Equal(File.ReadAllText(outbox), File.ReadAllText(Path.Combine(CommonDefine.GetDataPath(), "chrome.bmk")));
+                XmlDocument upload = new XmlDocument();
+                upload.Load(outbox);
+                Assert.Equal(Jan2024, upload.SelectSingleNode("//BookmarkItem[@name='Daily']/@createTime").Value);
                 Assert.Single(Directory.GetFiles(CommonDefine.GetBackupPCPath(), "chrome.bmk.pc.temp.*"));
                 Assert.Equal(6, new BookmarksChrome().BookmarksBackupDAO.GetBookmarkItems().Count);
 
                 File.Delete(outbox);
                 new PCBookmarkChromeSync(new MindCloudProperty()).Sync();
                 Assert.False(File.Exists(outbox));
+            });
+        }
+
+        /// <summary>
+        /// 2024-01-01 00:00 UTC本地时间，Chrome的书签文件里为13348540800000000（1601年起的微秒）
+        /// </summary>
+        private static readonly string Jan2024 = new DateTime(2024, 1, 1, 0, 0, 0, DateTimeKind.Utc).ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss");
+
+        [Fact]
+        public void ChromeDAO_EditsOutsideATransactionReachTheFile_RollbackUndoes_AndIDsFollowTheRenumbering()
+        {
+            WithBrowsers(Link(2, "Example") + "," + Link(3, "Old"), new string[0], () =>
+            {
+                BookmarksDAOChrome dao = new BookmarksDAOChrome();
+                dao.UpdateBookmark(new BookmarkItem { Path = "/书签栏/", Name = "Example", Url = "http://example.org/", CreateTime = Jan2024 });
+                dao.DeleteBookmark(new BookmarkItem { Path = "/书签栏/", Name = "Old" });
+                JObject example = (JObject)JObject.Parse(File.ReadAllText(CommonDefine.GetChromeBookmarkFilePath()))["roots"]["bookmark_bar"]["children"][0];
+                Assert.Equal(new[] { "http://example.org/", "13348540800000000" }, new[] { (string)example["url"], (string)example["date_added"] });
+                Assert.Equal(new[] { "Example", "E本收藏" }, ChromeNames("书签栏"));
+
+                dao.BeginTransaction();
+                dao.InsertBookmarkItem(new BookmarkItem { ID = 100, ParentID = 1, Name = "Temp", Url = "http://temp/" });
+                dao.Rollback();
+                dao.InsertBookmarkItem(new BookmarkItem { ID = dao.GetMaxID() + 1, ParentID = 1, Name = "Work", IsFolder = true });
+                int work = dao.GetBookmarkItems().First(i => i.Name == "Work").ID;
+                Assert.Equal(1, dao.InsertBookmarkItem(new BookmarkItem { ID = dao.GetMaxID() + 1, ParentID = work, Name = "Wiki", Url = "http://wiki/" }));
+                Assert.Equal(0, dao.InsertBookmarkItem(new BookmarkItem { ID = 200, ParentID = 999, Name = "Lost", Url = "http://lost/" }));
+                Assert.Equal(new[] { "Example", "E本收藏", "Work", "Wiki" }, ChromeNames("书签栏"));
             });
         }
 

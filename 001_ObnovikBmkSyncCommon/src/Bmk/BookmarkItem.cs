@@ -174,10 +174,10 @@ namespace Obnovik.BmkSync.Common.Bmk
             {
                 item.url = this.Url;
             }
-            item.date_added = Convert.ToDateTime(this.CreateTime).ToFileTime().ToString();
+            item.date_added = (Convert.ToDateTime(this.CreateTime).ToFileTime() / 10).ToString();
             if (!String.IsNullOrEmpty(this.UpdateTime))
             {
-                item.date_modified = Convert.ToDateTime(this.UpdateTime).ToFileTime().ToString();
+                item.date_modified = (Convert.ToDateTime(this.UpdateTime).ToFileTime() / 10).ToString();
             }
             return item;
         }

@@ -87,9 +87,14 @@ namespace Obnovik.BmkSync.Common.Bmk
         /// </summary>
         public virtual void Rollback()
         {
-            // Rollback only clears the flag; changes already made to the in-memory tree and cache
-            // are kept and will be written by the next non-transactional write.
+            // Nothing reached disk since BeginTransaction, so the file is read again and the
+            // changes made to the in-memory tree and cache are dropped.
             _IsTransaction = false;
+            _NeedResetID = false;
+            _BookmarkItems = null;
+            this.ReadBookmarkItems();
+            List<ChromeBookmarkItem> _ObnovikFavs = GetObnovikChromeBookmarkItems();
+            _ObnovikFav = _ObnovikFavs.Count > 0 ? _ObnovikFavs[0] : null;
         }
         #endregion
         #endregion
@@ -123,7 +128,7 @@ namespace Obnovik.BmkSync.Common.Bmk
                 this.ChromeBookmarks.roots.bookmark_bar.id = "1";
                 this.ChromeBookmarks.roots.bookmark_bar.name = "bookmark_bar";
                 this.ChromeBookmarks.roots.bookmark_bar.type = "folder";
-                this.ChromeBookmarks.roots.bookmark_bar.date_added = DateTime.Now.ToFileTime().ToString();
+                this.ChromeBookmarks.roots.bookmark_bar.date_added = (DateTime.Now.ToFileTime() / 10).ToString();
                 this.ChromeBookmarks.roots.bookmark_bar.children = new List<ChromeBookmarkItem>();
                 //E本收藏  
                 bookmarkItem = new ChromeBookmarkItem();
@@ -132,7 +137,7 @@ namespace Obnovik.BmkSync.Common.Bmk
                 bookmarkItem.id = "2";
                 bookmarkItem.name = "E本收藏";
                 bookmarkItem.type = "folder";
-                bookmarkItem.date_added = DateTime.Now.ToFileTime().ToString();
+                bookmarkItem.date_added = (DateTime.Now.ToFileTime() / 10).ToString();
                 bookmarkItem.children = new List<ChromeBookmarkItem>();
                 this.ChromeBookmarks.roots.bookmark_bar.children.Add(bookmarkItem);
 
@@ -141,14 +146,14 @@ namespace Obnovik.BmkSync.Common.Bmk
                 this.ChromeBookmarks.roots.other.id = "3";
                 this.ChromeBookmarks.roots.other.name = "other";
                 this.ChromeBookmarks.roots.other.type = "folder";
-                this.ChromeBookmarks.roots.other.date_added = DateTime.Now.ToFileTime().ToString();
+                this.ChromeBookmarks.roots.other.date_added = (DateTime.Now.ToFileTime() / 10).ToString();
                 this.ChromeBookmarks.roots.other.children = new List<ChromeBookmarkItem>();
                 //synced
                 this.ChromeBookmarks.roots.synced = new ChromeBookmarkItem();
                 this.ChromeBookmarks.roots.synced.id = "4";
                 this.ChromeBookmarks.roots.synced.name = "synced";
                 this.ChromeBookmarks.roots.synced.type = "folder";
-                this.ChromeBookmarks.roots.synced.date_added = DateTime.Now.ToFileTime().ToString();
+                this.ChromeBookmarks.roots.synced.date_added = (DateTime.Now.ToFileTime() / 10).ToString();
                 this.ChromeBookmarks.roots.synced.children = new List<ChromeBookmarkItem>();
 
                 //version
@@ -166,7 +171,8 @@ namespace Obnovik.BmkSync.Common.Bmk
         #endregion
         /// <summary>
         /// The flattened list is built once and cached; later calls return the same list, including
-        /// any changes made through Insert, Update, Delete or SetBookmarks.
+        /// any changes made through Insert, Update, Delete or SetBookmarks, until the next write,
+        /// after which it is built again from the written tree.
         /// </summary>
         public List<BookmarkItem> GetBookmarkItems()
         {
@@ -393,6 +399,10 @@ namespace Obnovik.BmkSync.Common.Bmk
             bookmarkItem.CreateTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             bookmarkItem.UpdateTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             this.InsertBookmarkItem(bookmarkItem);
+            if (_ObnovikFav == null)
+            {
+                _ObnovikFav = GetObnovikChromeBookmarkItems()[0];
+            }
             #endregion
             return bookmarkItem;
         }
@@ -404,11 +414,15 @@ namespace Obnovik.BmkSync.Common.Bmk
             #region 添加到CMBookmarkItems中
             ChromeBookmarkItem addItem = bookmarkItem.ToChromeBookmarkItem();
             // The parent is looked up by the numeric ParentID written as a string; if it exists in
-            // neither root, parentItem is null and the next access throws.
+            // neither root, nothing is inserted and 0 is returned.
             ChromeBookmarkItem parentItem = GetChromeBookmarkItem(this.ChromeBookmarks.roots.bookmark_bar, "" + bookmarkItem.ParentID);
             if (parentItem == null && this.ChromeBookmarks.roots.other != null)
             {
                 parentItem = GetChromeBookmarkItem(this.ChromeBookmarks.roots.other, "" + bookmarkItem.ParentID);
+            }
+            if (parentItem == null)
+            {
+                return 0;
             }
             if (parentItem.children == null)
             {
@@ -423,8 +437,8 @@ namespace Obnovik.BmkSync.Common.Bmk
             }
             _BookmarkItems.Add(bookmarkItem);
             #endregion
-            // Renumbering is deferred to the next write, so IDs in the cache can differ from the
-            // file's IDs after that write.
+            // Renumbering is deferred to the next write, which also drops the cache so that it is
+            // built again with the file's IDs.
             this._NeedResetID = true;
 
             if (!_IsTransaction)
@@ -439,8 +453,9 @@ namespace Obnovik.BmkSync.Common.Bmk
         public int UpdateBookmark(BookmarkItem bookmarkItem)
         {
             GetBookmarkItems();
-            // This only changes the flattened cache, not the Chrome tree, so the write below does
-            // not reflect it; UpdateChromeBookmark changes the tree.
+            // Inside a transaction this only changes the flattened cache, from which the caller
+            // rebuilds the tree; outside one the tree node found there is replaced too, so the
+            // write below holds the new data.
             int index = this.GetBookmarkIndex(bookmarkItem.Path, bookmarkItem.Name, bookmarkItem.IsFolder);
             if (index < 0)
             {
@@ -450,6 +465,15 @@ namespace Obnovik.BmkSync.Common.Bmk
             }
             else
             {
+                if (!_IsTransaction)
+                {
+                    ChromeBookmarkItem replaceItem = bookmarkItem.ToChromeBookmarkItem();
+                    replaceItem.id = _BookmarkItems[index].ID.ToString();
+                    if (!ReplaceChromeChildItem(this.ChromeBookmarks.roots.bookmark_bar, replaceItem) && this.ChromeBookmarks.roots.other != null)
+                    {
+                        ReplaceChromeChildItem(this.ChromeBookmarks.roots.other, replaceItem);
+                    }
+                }
                 _BookmarkItems[index] = bookmarkItem;
             }
 
@@ -467,10 +491,16 @@ namespace Obnovik.BmkSync.Common.Bmk
         {
             GetBookmarkItems();
             int effectCount = 0;
-            // Like update, this only touches the cached list; the node stays in the Chrome tree.
+            // Like update, inside a transaction this only touches the cached list; outside one the
+            // node is also removed from the Chrome tree.
             int index = this.GetBookmarkIndex(bookmarkItem.Path, bookmarkItem.Name, bookmarkItem.IsFolder);
             if (index >= 0)
             {
+                ChromeBookmarkItem parentItem = _IsTransaction ? null : GetChromeBookmarkItem("" + _BookmarkItems[index].ParentID);
+                if (parentItem != null && parentItem.children != null)
+                {
+                    parentItem.children.Remove(GetChromeBookmarkItem("" + _BookmarkItems[index].ID));
+                }
                 _BookmarkItems.RemoveAt(index);
                 effectCount++;
             }
@@ -488,8 +518,7 @@ namespace Obnovik.BmkSync.Common.Bmk
             GetBookmarkItems();
             ChromeBookmarkItem replaceItem = bookmarkItem.ToChromeBookmarkItem();
             bool result = false;
-            // The return value is 1 even when no node with the id was found and nothing was
-            // replaced.
+            // The return value is 0 when no node with the id was found and nothing was replaced.
             result = ReplaceChromeChildItem(this.ChromeBookmarks.roots.bookmark_bar, replaceItem);
             if (!result && this.ChromeBookmarks.roots.other != null)
             {
@@ -500,7 +529,7 @@ namespace Obnovik.BmkSync.Common.Bmk
             {
                 this.WriteBookmarks();
             }
-            return 1;
+            return result ? 1 : 0;
         }
 
 
@@ -536,7 +565,8 @@ namespace Obnovik.BmkSync.Common.Bmk
 
         /// <summary>
         /// The IDs are renumbered before serializing so that the file always holds the new
-        /// numbering. Null properties are omitted from the JSON.
+        /// numbering, and the cache is dropped so that it is built again from the written tree.
+        /// Null properties are omitted from the JSON.
         /// </summary>
         private void WriteBookmarks()
         {
@@ -554,6 +584,7 @@ namespace Obnovik.BmkSync.Common.Bmk
             // Text is passed through Encode4Unicode before being written, and the whole file is
             // overwritten.
             File.WriteAllText(bookmarkFile, StringUtil.Encode4Unicode(bookmarkInfo));
+            _BookmarkItems = null;
         }
 
         /// <summary>

@@ -141,12 +141,13 @@ namespace Obnovik.BmkSync.Common.Bmk
 
             if (!String.IsNullOrEmpty(this.date_added))
             {
-                // Values are read as Windows file times in local time; a non-numeric value throws.
-                bookmarkItem.CreateTime = DateTime.FromFileTime(Convert.ToInt64(this.date_added)).ToString("yyyy-MM-dd HH:mm:ss");
+                // Chrome's values are microseconds since 1601, read as Windows file times (x10) in
+                // local time; a non-numeric value throws.
+                bookmarkItem.CreateTime = DateTime.FromFileTime(Convert.ToInt64(this.date_added) * 10).ToString("yyyy-MM-dd HH:mm:ss");
             }
             if (!String.IsNullOrEmpty(this.date_modified))
             {
-                bookmarkItem.UpdateTime = DateTime.FromFileTime(Convert.ToInt64(this.date_modified)).ToString("yyyy-MM-dd HH:mm:ss");
+                bookmarkItem.UpdateTime = DateTime.FromFileTime(Convert.ToInt64(this.date_modified) * 10).ToString("yyyy-MM-dd HH:mm:ss");
             }
             if (includeSelf)
             {
@@ -351,7 +352,7 @@ namespace Obnovik.BmkSync.Common.Bmk
                 ret.id = "0";
                 ret.name = new FileInfo(file).Directory.Name;
                 ret.type = TYPE_FOLDER;
-                ret.date_added = (DateTime.Now.ToFileTime()).ToString();
+                ret.date_added = (DateTime.Now.ToFileTime() / 10).ToString();
             }
             else {
                 var ihUrl = new IniHelper(file);
