@@ -162,6 +162,36 @@ namespace Obnovik.Tests
         }
 
         [Fact]
+        public void CloudTo360_AFolderNamedLikeTheEbenFolderInsideARootFolderStaysApartFromIt()
+        {
+            WithDataHome(() =>
+            {
+                Directory.CreateDirectory(CommonDefine.GetDBPath360());
+                DBAccessor db360 = new DBAccessor("Data Source=" + CommonDefine.GetDBFile360());
+                db360.Execute("create table tb_fav(id INTEGER, parent_id INTEGER, is_folder INTEGER, title TEXT, url TEXT, pos INTEGER, create_time INTEGER, last_modify_time INTEGER, is_best INTEGER, reserved INTEGER)");
+                db360.Execute("insert into tb_fav values(1, 0, 1, '收藏栏', null, 1, 133000000000000000, null, 0, 0)");
+                db360.Execute("insert into tb_fav values(2, 1, 1, 'Fabrikam收藏', 'obnovik.bmksync.favorites.path.flag.5453ojdfgu87345489`111..#$', 2, 133000000000000000, null, 0, 0)");
+                db360.Execute("insert into tb_fav values(3, 2, 0, 'Eben', 'http://eben/', 3, 133000000000000000, null, 0, 0)");
+                Directory.CreateDirectory(Path.GetDirectoryName(CommonDefine.GetMindCloudPropertyFile()));
+                File.WriteAllText(CommonDefine.GetMindCloudPropertyFile(), "[LoginOn]\r\nuser=alice\r\n[Sources]\r\nebookmark=1\r\n");
+                BookmarkSyncUtil.InitSync();
+
+                // from another PC: 收藏栏 holding an ordinary folder of the E本 folder's name
+                Bookmarks360 cloud = new Bookmarks360();
+                cloud.Items.List.AddRange(new[] {
+                    new BookmarkItem { ID = 11, Name = "收藏栏", Path = "/收藏栏", IsFolder = true },
+                    new BookmarkItem { ID = 12, ParentID = 11, Name = "Fabrikam收藏", Path = "/收藏栏/Fabrikam收藏", IsFolder = true },
+                    new BookmarkItem { ID = 13, ParentID = 12, Name = "Other", Path = "/收藏栏/Fabrikam收藏", Url = "http://other/" } });
+                cloud.Save(Path.Combine(CommonDefine.GetObnovikDataPath(), "360se.bmk"));
+                new ObnovikBookmarkSync(new MindCloudProperty()).Sync();
+
+                Assert.Equal("Eben", db360.QueryOneValue("select group_concat(title) from tb_fav where parent_id = 2"));
+                Assert.Equal("obnovik.bmksync.favorites.path.flag.5453ojdfgu87345489`111..#$", db360.QueryOneValue("select url from tb_fav where id = 2"));
+                Assert.Equal(1L, db360.QueryOneValue("select b.parent_id from tb_fav a, tb_fav b where a.title = 'Other' and a.parent_id = b.id"));
+            });
+        }
+
+        [Fact]
         public void GetFileList_GivesTheFilesOfEveryLevel_AndNothingForAnEmptyFolder()
         {
             string dir = NewTempDir();

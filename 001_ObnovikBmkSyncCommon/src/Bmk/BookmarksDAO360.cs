@@ -128,8 +128,9 @@ namespace Obnovik.BmkSync.Common.Bmk
 
         /// <summary>
         /// Runs a query and sets Path from the parent's Path, which is itself read by one query per
-        /// item. A link's path ends with "/", and a folder's ends with its own name. Items under
-        /// the root (ParentID 0) keep the Path the row mapping gave them.
+        /// item. A link's path ends with "/", and a folder's ends with its own name. A folder under
+        /// the root (ParentID 0) gets "/" and its name; a link there keeps the Path the row mapping
+        /// gave it.
         /// </summary>
         public override List<BookmarkItem> GetBookmarkItemsBySql(string sql)
         {
@@ -153,6 +154,10 @@ namespace Obnovik.BmkSync.Common.Bmk
                         {
                             itemTmp.Path += itemTmp.Name;
                         }
+                    }
+                    else if (itemTmp.IsFolder)
+                    {
+                        itemTmp.Path = "/" + itemTmp.Name;
                     }
                 }
             }
