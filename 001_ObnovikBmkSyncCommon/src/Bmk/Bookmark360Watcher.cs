@@ -76,9 +76,10 @@ namespace Obnovik.BmkSync.Common.Bmk {
         private void InitFileSystemWatcher() {
 
             if (_FileSystemWatcher != null) {
-                // The old watcher is switched off before it is replaced, so it raises no further
-                // events from the earlier database path.
+                // The old watcher is switched off and released before it is replaced, so it raises
+                // no further events from the earlier database path.
                 _FileSystemWatcher.EnableRaisingEvents = false;
+                _FileSystemWatcher.Dispose();
             }
 
             _FileSystemWatcher = new FileSystemWatcher();

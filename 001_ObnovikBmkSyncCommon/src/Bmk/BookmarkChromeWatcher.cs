@@ -144,6 +144,11 @@ namespace Obnovik.BmkSync.Common.Bmk {
             } catch (Exception ex) {
 
                 Logger.GetRoot().Error("无法为Chrome启动书签监视服务器", ex);
+                //关闭未能启动的服务器，改用书签文件监视器。
+                if (_WatchServer != null) {
+                    _WatchServer.Close();
+                    _WatchServer = null;
+                }
                 return false;
             }
         }

@@ -793,7 +793,7 @@ namespace Obnovik.BmkSync.Common.Bmk
          }
 
          //写入Eben的收藏夹的书签
-         if (bookmarks.ObnovikBookmarks != null && bookmarks.ObnovikBookmarks.Items.CompareResult == EditType.Nothing)
+         if (bookmarks.ObnovikBookmarks == null || bookmarks.ObnovikBookmarks.Items.CompareResult == EditType.Nothing)
          {
             Logger.GetRoot().Info("Eben收藏夹书签没有改变，不需写入到更新文件中。");
          }

@@ -216,6 +216,7 @@ namespace Obnovik.BmkSync.Common.Bmk
                     {
                         runningBrowserList.Add(process.Id);
                     }
+                    process.Dispose();
                 }
 
                 // 以前有打开的，现在关了

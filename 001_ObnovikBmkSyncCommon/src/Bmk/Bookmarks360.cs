@@ -312,6 +312,7 @@ namespace Obnovik.BmkSync.Common.Bmk
                         catch (Exception e)
                         {
                             Logger.GetRoot().Error("添加" + Items.Source + "书签出错：" + path, e);
+                            throw;
                         }
                     }
                     else
@@ -361,10 +362,10 @@ namespace Obnovik.BmkSync.Common.Bmk
                         {
                             int effects = BookmarksDAO.DeleteBookmarkItems(oldItem.ID, true);
                             Logger.GetRoot().Info("删除了" + Items.Source + "书签[" + path + "]. [" + effects + "]");
-                            // The item is removed from its parent's Children only when it has both
-                            // a parent and a child list. In either case it is always removed from
-                            // oldList at the matching index.
-                            if (oldItem.Parent != null && oldItem.Children != null)
+                            // The item is removed from its parent's Children when it has a parent
+                            // with a child list. In either case it is always removed from oldList
+                            // at the matching index.
+                            if (oldItem.Parent != null && oldItem.Parent.Children != null)
                             {
                                 oldItem.Parent.Children.Remove(oldItem);
                             }

@@ -333,7 +333,9 @@ namespace Obnovik.BmkSync.Common.Bmk
                 bookmarksDAO.Commit();
             }
             catch (Exception e) {
-                bookmarksDAO.Rollback();
+                if (bookmarksDAO != null) {
+                    bookmarksDAO.Rollback();
+                }
 
                 throw e;
             }

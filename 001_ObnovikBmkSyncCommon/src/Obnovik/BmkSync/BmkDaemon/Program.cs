@@ -159,17 +159,20 @@ namespace Obnovik.BmkSync.BmkDaemon
                     Logger.GetRoot().Info("用户未登录,退出书签同步系统.");
                     break;
                 }
-                // Cloud sync waits while any browser sync is running. The flag is read without a
-                // lock, so this check is not atomic with the browser threads.
-                while (_IsPCSyncing)
+                // Cloud sync waits while any browser sync is running, and holds the lock until it
+                // ends, so no browser thread can claim the flag in between.
+                lock (_LockPCSync)
                 {
-                    if (_IsStop)
+                    while (_IsPCSyncing)
                     {
-                        return;
+                        if (_IsStop)
+                        {
+                            return;
+                        }
+                        Thread.Sleep(50);
                     }
-                    Thread.Sleep(50);
+                    _ObnovikBmkSync.Sync();
                 }
-                _ObnovikBmkSync.Sync();
             }
             // Leaving the loop for any reason sets the stop flag, which ends every other loop.
             _IsStop = true;
@@ -210,6 +213,8 @@ namespace Obnovik.BmkSync.BmkDaemon
             // When set, one sync runs on the first enabled pass even if no change has been
             // detected.
             bool needFirstSync = CommonDefine.IsSyncWhenStart;
+            // Whether this thread holds the shared flag, so that an error releases only its own claim.
+            bool isPCSyncing = false;
             try
             {
                 bmkWatcher.Start();
@@ -267,18 +272,20 @@ namespace Obnovik.BmkSync.BmkDaemon
                             needFirstSync = false;
                         }
                         // Waits until neither another browser nor the cloud sync is running, then
-                        // claims the shared flag. Check and set are separate steps, not an atomic
-                        // lock.
-                        while (_IsPCSyncing || (_ObnovikBmkSync != null && _ObnovikBmkSync.IsSyncing))
+                        // claims the shared flag. Check and set run under one lock.
+                        lock (_LockPCSync)
                         {
-                            if (_IsStop)
+                            while (_IsPCSyncing || (_ObnovikBmkSync != null && _ObnovikBmkSync.IsSyncing))
                             {
-                                bmkWatcher.End();
-                                return;
+                                if (_IsStop)
+                                {
+                                    bmkWatcher.End();
+                                    return;
+                                }
+                                Thread.Sleep(50);
                             }
-                            Thread.Sleep(50);
+                            _IsPCSyncing = isPCSyncing = true;
                         }
-                        _IsPCSyncing = true;
                         Logger.GetRoot().Info("暂停监视" + bmkWatcher.BrowserName + "书签的变化。");
                         // The watcher is paused during the sync so the sync's own writes are not
                         // counted as user changes.
@@ -289,13 +296,17 @@ namespace Obnovik.BmkSync.BmkDaemon
                         // The flag is held for SyncLockTime after resuming so other threads do not
                         // start right away on the files just written.
                         Thread.Sleep(CommonDefine.SyncLockTime);
-                        _IsPCSyncing = false;
+                        _IsPCSyncing = isPCSyncing = false;
                     }
                 }
             }
             catch (Exception ex)
             {
                 Logger.GetRoot().Error("监视" + bmkWatcher.BrowserName + "书签的变化发生错误，退出监视。", ex);
+                if (isPCSyncing)
+                {
+                    _IsPCSyncing = false;
+                }
             }
             bmkWatcher.End();
         }
