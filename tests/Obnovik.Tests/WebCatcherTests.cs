@@ -258,6 +258,20 @@ namespace Obnovik.Tests
             }
         }
 
+        /// <summary>像 WebCatcher 那样把页面存进 eclip 文件夹</summary>
+        private HtmlInfo EclipInfo(string page)
+        {
+            string eclip = Path.Combine(_Dir, "eclip");
+            Directory.CreateDirectory(eclip);
+            HtmlInfo info = new HtmlInfo();
+            info.CurrentUrl = new Uri(page).AbsoluteUri;
+            info.HtmlFullName = Path.Combine(eclip, "content.html");
+            info.ResourcePath = "files";
+            info.ResourceFullPath = Path.Combine(eclip, "files");
+            info.ContentXmlFullName = Path.Combine(eclip, "content.xml");
+            return info;
+        }
+
         [Fact]
         public void Archive_EmbedsLocalCssAndImagesAndRewritesTheirReferences()
         {
@@ -268,14 +282,7 @@ namespace Obnovik.Tests
             {
                 bmp.Save(Path.Combine(_Dir, "p.png"), ImageFormat.Png);
             }
-            string eclip = Path.Combine(_Dir, "eclip");
-            Directory.CreateDirectory(eclip);
-            HtmlInfo info = new HtmlInfo();
-            info.CurrentUrl = new Uri(page).AbsoluteUri;
-            info.HtmlFullName = Path.Combine(eclip, "content.html");
-            info.ResourcePath = "files";
-            info.ResourceFullPath = Path.Combine(eclip, "files");
-            info.ContentXmlFullName = Path.Combine(eclip, "content.xml");
+            HtmlInfo info = EclipInfo(page);
             HtmlDoc doc = new HtmlDoc(new mshtml.HTMLDocumentClass(html, info.CurrentUrl));
 
             Archive archive = new Archive(info, doc);
@@ -307,14 +314,7 @@ namespace Obnovik.Tests
             string page = Path.Combine(_Dir, "page.html");
             File.WriteAllText(page, html, cp1252);
             File.WriteAllText(Path.Combine(_Dir, "s.css"), "p:after{content:\"\u20ac\"}", cp1252);
-            string eclip = Path.Combine(_Dir, "eclip");
-            Directory.CreateDirectory(eclip);
-            HtmlInfo info = new HtmlInfo();
-            info.CurrentUrl = new Uri(page).AbsoluteUri;
-            info.HtmlFullName = Path.Combine(eclip, "content.html");
-            info.ResourcePath = "files";
-            info.ResourceFullPath = Path.Combine(eclip, "files");
-            info.ContentXmlFullName = Path.Combine(eclip, "content.xml");
+            HtmlInfo info = EclipInfo(page);
             HtmlDoc doc = new HtmlDoc(new mshtml.HTMLDocumentClass(html, info.CurrentUrl));
 
             new Archive(info, doc).Save();
