@@ -130,8 +130,7 @@ namespace Obnovik.PCPlugin.Util
                 String content = sr.ReadToEnd();
                 // WebName is passed back into GetEncoding, so the text is re-encoded with the
                 // same encoding it was read with (BodyName may name another one).
-                string encode = EncodeBase64(code_type.WebName, content);
-                return encode;
+                return EncodeBase64(code_type.WebName, content);
             }
         }
         //====================================
