@@ -90,7 +90,7 @@ namespace Obnovik.PCPlugin.Util
         {
             Bitmap bmp = null;
             MemoryStream ms = null;
-            string strbaser64 = "";
+            string strbase64 = "";
             try
             {
                 // 通过文件流读取：Mono的Bitmap直接打开路径，不认反斜杠
@@ -104,7 +104,7 @@ namespace Obnovik.PCPlugin.Util
                 // The stream is rewound to 0 first, because Save leaves the position at the end
                 // and Read would return nothing.
                 ms.Read(arr, 0, (int)ms.Length);
-                strbaser64 = Convert.ToBase64String(arr);
+                strbase64 = Convert.ToBase64String(arr);
             }
             catch (Exception ex)
             {
@@ -117,7 +117,7 @@ namespace Obnovik.PCPlugin.Util
                 if (bmp != null) bmp.Dispose();
                 if (ms != null) ms.Close();
             }
-            return strbaser64;
+            return strbase64;
         }
 
         //========================================

@@ -531,16 +531,16 @@ namespace Obnovik.PCPlugin.Util
             }
 
             //计算总尺寸
-            int totalWith = imageList[0].Width;
+            int totalWidth = imageList[0].Width;
             int totalHeight = 0;
             foreach (var image in imageList)
             {
-                totalWith = Math.Max(totalWith, image.Width);
+                totalWidth = Math.Max(totalWidth, image.Width);
                 totalHeight += image.Height;
             }
 
             //创建合并图
-            Bitmap tempBitmap = new Bitmap(totalWith, totalHeight);
+            Bitmap tempBitmap = new Bitmap(totalWidth, totalHeight);
             using (Graphics g = Graphics.FromImage(tempBitmap))
             {
                 int y = 0;

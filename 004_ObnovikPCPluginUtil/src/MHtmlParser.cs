@@ -137,7 +137,7 @@ namespace Obnovik.PCPlugin.Util
                 throw new Exception("No content!");
             }
             MainContent = new MIMEContent(contents[1],encoding);
-            List<MIMEContent> contentLsit = new List<MIMEContent>();
+            List<MIMEContent> contentList = new List<MIMEContent>();
             FrameContents = new List<MIMEContent>();
             for (int i = 2; i < contents.Length; i++)
             {
@@ -175,13 +175,13 @@ namespace Obnovik.PCPlugin.Util
                     content.Parent = MainContent;
                     MainContent.ChildContents.Add(content);
                 }
-                contentLsit.Add(content);
+                contentList.Add(content);
             }
             // The second pass attaches parts referenced by each frame. A part found in several
             // frames is added to each of them, and its Parent is the last frame that matched.
             foreach (MIMEContent frame in FrameContents)
             {
-                foreach (MIMEContent child in contentLsit)
+                foreach (MIMEContent child in contentList)
                 {
                     if(frame==child)
                     {
