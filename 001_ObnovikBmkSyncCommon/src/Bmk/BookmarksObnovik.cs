@@ -121,9 +121,9 @@ namespace Obnovik.BmkSync.Common.Bmk
                     Util.Logger.GetRoot().Info("正在更新[chrome]的Eben收藏夹书签......");
                     try
                     {
-                        Bookmarks chrole = new BookmarksChrome();
-                        chrole.Items = this.Items;
-                        chrole.WriteToBrowser();
+                        Bookmarks chromebmk = new BookmarksChrome();
+                        chromebmk.Items = this.Items;
+                        chromebmk.WriteToBrowser();
                         Util.Logger.GetRoot().Info("更新[chrome]的Eben收藏夹书签成功。");
                     }
                     catch (Exception err)
