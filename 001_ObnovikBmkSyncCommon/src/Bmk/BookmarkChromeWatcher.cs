@@ -132,7 +132,7 @@ namespace Obnovik.BmkSync.Common.Bmk {
 
             try {
 
-                _WatchServer = new SocketServer(FileSystemWatcher_Changed);
+                _WatchServer = new SocketServer(WatchServer_Changed);
 
                 //获取服务器端口，并写入临时文件。
                 ProgramData.WriteChromeServerPort(_WatchServer.Port);
@@ -157,7 +157,7 @@ namespace Obnovik.BmkSync.Common.Bmk {
         /// 修改事件的处理。
         /// </summary>
         /// <param name="msg">消息。</param>
-        private void FileSystemWatcher_Changed(string msg) {
+        private void WatchServer_Changed(string msg) {
 
             if (IgnoreChanged) {
                 Logger.GetRoot().Debug("忽略变化：" + msg);
