@@ -930,8 +930,7 @@ namespace Obnovik.BmkSync.Common.Bmk
                         }
                     }
                     // Only header information is compared, not the bookmark items.
-                    bool rt = this.HeadInfo.Equals(headInfo);
-                    return rt;
+                    return this.HeadInfo.Equals(headInfo);
                 }
             }
             catch (Exception ex)

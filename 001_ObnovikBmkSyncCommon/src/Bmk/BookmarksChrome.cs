@@ -225,7 +225,7 @@ namespace Obnovik.BmkSync.Common.Bmk
                     // later IDs do not collide with it.
                     obnovikFavorites = bookmarksDAO.CreateObnovikFavorites();
                     Logger.GetRoot().Info(String.Format("新增了Chrome的E本收藏夹[ID={0}, Name={1}].", obnovikFavorites.ID, obnovikFavorites.Name));
-                    MaxID = (int)obnovikFavorites.ID;
+                    MaxID = obnovikFavorites.ID;
                 }
                 String obnovikFavPath = obnovikFavorites.Path;
 

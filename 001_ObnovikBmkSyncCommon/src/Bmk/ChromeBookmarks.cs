@@ -312,7 +312,7 @@ namespace Obnovik.BmkSync.Common.Bmk
         {
             String[] files;
 
-            files = files = System.IO.Directory.GetFiles(sourcePath);
+            files = System.IO.Directory.GetFiles(sourcePath);
 
             SortedList<int, ChromeBookmarkItem> sortedList = new SortedList<int, ChromeBookmarkItem>();
             foreach (var subfilepath in files) {
