@@ -80,16 +80,13 @@ namespace Obnovik.BmkSync.Common.Bmk
         /// </summary>
         public virtual int DeleteBookmarkItems(string objID, bool deleteSubs)
         {
-            int deleteCnt = 0;
             BookmarkItem item = GetBookmarkItem(objID);
             if (item == null)
             {
                 return 0;
             }
 
-            // The variable briefly holds the id, not a count.
-            deleteCnt = item.ID;
-            return DeleteBookmarkItems(deleteCnt, deleteSubs);
+            return DeleteBookmarkItems(item.ID, deleteSubs);
         }
 
         /// <summary>
