@@ -157,7 +157,7 @@ namespace Obnovik.BmkSync.Common.Bmk
                 this.ChromeBookmarks.roots.synced.children = new List<ChromeBookmarkItem>();
 
                 //version
-                this.ChromeBookmarks.version = 1;
+                this.ChromeBookmarks.version = ChromeBookmarks.DEFAULT_VERSION;
 
                 WriteBookmarks();
                 return;
