@@ -523,8 +523,8 @@ namespace Obnovik.BmkSync.Common.Bmk
       public static bool IsObnovikFavoritesInIE(String obnovikFav)
       {
          // The folder counts as the E-book folder only if this marker file exists inside it. The
-         // same marker name must be used at 461 and 821, or the folder will no longer be
-         // recognised.
+         // same marker name must be used by FindObnovikFavoritesInIE and CreateObnovikFavoritesInIE,
+         // or the folder will no longer be recognised.
          return File.Exists(Path.Combine(obnovikFav, "obnovik.bmksync.favorites.path.flag.5453ojdfgu87345489`111..#$"));
       }
       /// <summary>
