@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
 using Obnovik.PCPlugin.Util;
@@ -78,7 +77,7 @@ namespace Obnovik.PCPlugin.Controls
                 {
                     // Each element is cast to TagNode; an element of any other type throws
                     // InvalidCastException.
-                    foreach (TagNode node in (List<Node>)list)
+                    foreach (TagNode node in list)
                     {
                         this.cmbTagList.Items.Add(node.Name);
                     }
