@@ -491,8 +491,8 @@ namespace Obnovik.PCPlugin.Controls
                 {
                     ComboBox txt = (ComboBox)sender;
 
-                    string cmbTagList_selectContent = txt.Text;
-                    string temp = cmbTagList_selectContent;
+                    string text = txt.Text;
+                    string remainingText = text;
                     // The typed or pasted text replaces the selection, so the limit is checked
                     // against the text with the selection cut out. For example, "abcdef" with
                     // SelectionStart 2 and SelectionLength 3 gives "ab" + "f" = "abf".
@@ -500,11 +500,11 @@ namespace Obnovik.PCPlugin.Controls
                     {
                         if (txt.SelectionStart == 0)
                         {
-                            temp = cmbTagList_selectContent.Substring(txt.SelectionLength);
+                            remainingText = text.Substring(txt.SelectionLength);
                         }
                         else
                         {
-                            temp = cmbTagList_selectContent.Substring(0, txt.SelectionStart) + cmbTagList_selectContent.Substring(txt.SelectionStart + txt.SelectionLength);
+                            remainingText = text.Substring(0, txt.SelectionStart) + text.Substring(txt.SelectionStart + txt.SelectionLength);
                         }
                     }
                     // The flag is cleared on the first KeyPress after Ctrl+V, whether or not the
@@ -514,14 +514,14 @@ namespace Obnovik.PCPlugin.Controls
                         this._IsPaste = false;
                         // Length is measured with StringUtil.GetLength, not string.Length, and it
                         // must use the same measure as the typed-key check below.
-                        if (StringUtil.GetLength(temp + Clipboard.GetText()) > this.MaxLength)
+                        if (StringUtil.GetLength(remainingText + Clipboard.GetText()) > this.MaxLength)
                         {
                             e.Handled = true;
                         }
                     }
                     else
                     {
-                        if (StringUtil.GetLength(temp) + StringUtil.GetLength(e.KeyChar) > this.MaxLength)
+                        if (StringUtil.GetLength(remainingText) + StringUtil.GetLength(e.KeyChar) > this.MaxLength)
                         {
                             e.Handled = true;
                         }
