@@ -389,12 +389,12 @@ namespace Obnovik.PCPlugin.Controls
             ArrangeControls();
         }
 
-        private EventHandler al = null;
+        private EventHandler _TagLostFocus = null;
 
         public event EventHandler TagLostFocus
         {
-            add { al = (EventHandler)System.Delegate.Combine(al, value); }
-            remove { al = (EventHandler)System.Delegate.Remove(al, value); }
+            add { _TagLostFocus = (EventHandler)System.Delegate.Combine(_TagLostFocus, value); }
+            remove { _TagLostFocus = (EventHandler)System.Delegate.Remove(_TagLostFocus, value); }
         }
 
         private void tagList_Validating(object sender, System.ComponentModel.CancelEventArgs e)
@@ -402,7 +402,7 @@ namespace Obnovik.PCPlugin.Controls
             Logger.GetRoot().Debug("tagList_Validated");
             // Handlers get the editor as sender and the drop-down's CancelEventArgs. A handler
             // that casts it and sets Cancel keeps focus in that drop-down.
-            al?.Invoke(this, e);
+            _TagLostFocus?.Invoke(this, e);
         }
 
         private void pbNew_Click(object sender, EventArgs e)
