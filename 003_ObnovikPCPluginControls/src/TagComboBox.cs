@@ -38,7 +38,7 @@ namespace Obnovik.PCPlugin.Controls
         /// </summary>
         bool _IsKeyDown = false;
 
-        int maxDrawDownItems = 5;
+        int maxDropDownItems = 5;
 
         ListBGImage _ListBGImage = null;
 
@@ -404,11 +404,11 @@ DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
         {
             set
             {
-                this.maxDrawDownItems = value;
+                this.maxDropDownItems = value;
             }
             get
             {
-                return this.maxDrawDownItems;
+                return this.maxDropDownItems;
             }
         }
         public ListBGImage ListBGImage
@@ -1399,9 +1399,9 @@ DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
             // Pop-up height is whole rows, capped at MaxDropDownItems. For example, with
             // ItemHeight 23 and a cap of 5, eight matches give 115 and three give 69. No matches
             // gives 0, and at a cap of 0 the height is always 0.
-            if (this.Items.Count >= this.maxDrawDownItems)
+            if (this.Items.Count >= this.maxDropDownItems)
             {
-                f.Height = this.lb.ItemHeight * maxDrawDownItems;
+                f.Height = this.lb.ItemHeight * maxDropDownItems;
             }
             else
             {
