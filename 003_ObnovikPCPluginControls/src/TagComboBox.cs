@@ -1417,8 +1417,7 @@ DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
             this.f.Width = this.Width;
             // Only the control's own LocationChanged calls this outside the show paths. Each show
             // re-runs it to pick up moves.
-            Point gp = this.PointToScreen(new Point(0, this.Height));
-            this.f.Location = gp;
+            this.f.Location = this.PointToScreen(new Point(0, this.Height));
         }
 
         /// <summary>
