@@ -44,12 +44,12 @@ namespace ToolbarSetup
             string guid = t.GUID.ToString("B");
 
             //注册到当前用户目录
-            RegistryKey rkFileTopCurerntUser = Registry.CurrentUser.CreateSubKey(@"CLSID\" + guid, RegistryKeyPermissionCheck.ReadWriteSubTree);
-            RegistryKey rkVersionTopCurerntUser = Registry.CurrentUser.CreateSubKey(@"Software\Classes\CLSID\" + guid, RegistryKeyPermissionCheck.ReadWriteSubTree);
-            RegistryKey rkFileCategoriesCurerntUser = rkFileTopCurerntUser.CreateSubKey("Implemented Categories", RegistryKeyPermissionCheck.ReadWriteSubTree);
-            RegistryKey rkVerCategoriesCurerntUser = rkVersionTopCurerntUser.CreateSubKey("Implemented Categories", RegistryKeyPermissionCheck.ReadWriteSubTree);
-            RegistryKey rkFileCodeBaseCurerntUser = rkFileTopCurerntUser.CreateSubKey("InprocServer32", RegistryKeyPermissionCheck.ReadWriteSubTree);
-            RegistryKey rkVerCodeBaseCurerntUser = rkVersionTopCurerntUser.CreateSubKey("InprocServer32", RegistryKeyPermissionCheck.ReadWriteSubTree);
+            RegistryKey rkClsidTopCurrentUser = Registry.CurrentUser.CreateSubKey(@"CLSID\" + guid, RegistryKeyPermissionCheck.ReadWriteSubTree);
+            RegistryKey rkClassesTopCurrentUser = Registry.CurrentUser.CreateSubKey(@"Software\Classes\CLSID\" + guid, RegistryKeyPermissionCheck.ReadWriteSubTree);
+            RegistryKey rkClsidCategoriesCurrentUser = rkClsidTopCurrentUser.CreateSubKey("Implemented Categories", RegistryKeyPermissionCheck.ReadWriteSubTree);
+            RegistryKey rkClassesCategoriesCurrentUser = rkClassesTopCurrentUser.CreateSubKey("Implemented Categories", RegistryKeyPermissionCheck.ReadWriteSubTree);
+            RegistryKey rkClsidCodeBaseCurrentUser = rkClsidTopCurrentUser.CreateSubKey("InprocServer32", RegistryKeyPermissionCheck.ReadWriteSubTree);
+            RegistryKey rkClassesCodeBaseCurrentUser = rkClassesTopCurrentUser.CreateSubKey("InprocServer32", RegistryKeyPermissionCheck.ReadWriteSubTree);
 
             BandObjectAttribute[] boa = (BandObjectAttribute[])t.GetCustomAttributes(typeof(BandObjectAttribute), false);
             string name = t.Name;
@@ -70,49 +70,49 @@ namespace ToolbarSetup
                 style = boa[0].Style;
             }
 
-            rkFileTopCurerntUser.SetValue(null, name);
-            rkFileTopCurerntUser.SetValue("MenuText", name);
-            rkFileTopCurerntUser.SetValue("HelpText", helpText);
-            rkVersionTopCurerntUser.SetValue(null, name);
-            rkVersionTopCurerntUser.SetValue("MenuText", name);
-            rkVersionTopCurerntUser.SetValue("HelpText", helpText);
+            rkClsidTopCurrentUser.SetValue(null, name);
+            rkClsidTopCurrentUser.SetValue("MenuText", name);
+            rkClsidTopCurrentUser.SetValue("HelpText", helpText);
+            rkClassesTopCurrentUser.SetValue(null, name);
+            rkClassesTopCurrentUser.SetValue("MenuText", name);
+            rkClassesTopCurrentUser.SetValue("HelpText", helpText);
             // mscoree.dll is the CLR shim that loads the managed class named by Class, Assembly
             // and CodeBase.
-            rkFileCodeBaseCurerntUser.SetValue(null, "mscoree.dll");
-            rkFileCodeBaseCurerntUser.SetValue("ThreadingModel", "Both");
-            rkFileCodeBaseCurerntUser.SetValue("Class", t.FullName);
-            rkFileCodeBaseCurerntUser.SetValue("Assembly", t.Assembly.ToString());
-            rkFileCodeBaseCurerntUser.SetValue("CodeBase", t.Assembly.CodeBase);
-            rkFileCodeBaseCurerntUser.SetValue("RuntimeVersion", "v2.0.50727");
-            rkVerCodeBaseCurerntUser.SetValue(null, "mscoree.dll");
-            rkVerCodeBaseCurerntUser.SetValue("ThreadingModel", "Both");
-            rkVerCodeBaseCurerntUser.SetValue("Class", t.FullName);
-            rkVerCodeBaseCurerntUser.SetValue("Assembly", t.Assembly.ToString());
-            rkVerCodeBaseCurerntUser.SetValue("CodeBase", t.Assembly.CodeBase);
-            rkVerCodeBaseCurerntUser.SetValue("RuntimeVersion", "v2.0.50727");
+            rkClsidCodeBaseCurrentUser.SetValue(null, "mscoree.dll");
+            rkClsidCodeBaseCurrentUser.SetValue("ThreadingModel", "Both");
+            rkClsidCodeBaseCurrentUser.SetValue("Class", t.FullName);
+            rkClsidCodeBaseCurrentUser.SetValue("Assembly", t.Assembly.ToString());
+            rkClsidCodeBaseCurrentUser.SetValue("CodeBase", t.Assembly.CodeBase);
+            rkClsidCodeBaseCurrentUser.SetValue("RuntimeVersion", "v2.0.50727");
+            rkClassesCodeBaseCurrentUser.SetValue(null, "mscoree.dll");
+            rkClassesCodeBaseCurrentUser.SetValue("ThreadingModel", "Both");
+            rkClassesCodeBaseCurrentUser.SetValue("Class", t.FullName);
+            rkClassesCodeBaseCurrentUser.SetValue("Assembly", t.Assembly.ToString());
+            rkClassesCodeBaseCurrentUser.SetValue("CodeBase", t.Assembly.CodeBase);
+            rkClassesCodeBaseCurrentUser.SetValue("RuntimeVersion", "v2.0.50727");
             // Each style flag adds its matching component category GUID, so several flags can all
             // be present at once.
             if ((style & BandObjectStyle.ExplorerToolbar) == BandObjectStyle.ExplorerToolbar)
             {
-                rkFileCategoriesCurerntUser.CreateSubKey("{00021493-0000-0000-C000-000000000046}");
-                rkVerCategoriesCurerntUser.CreateSubKey("{00021493-0000-0000-C000-000000000046}");
+                rkClsidCategoriesCurrentUser.CreateSubKey("{00021493-0000-0000-C000-000000000046}");
+                rkClassesCategoriesCurrentUser.CreateSubKey("{00021493-0000-0000-C000-000000000046}");
             }
             if ((style & BandObjectStyle.HorizontalToolbar) == BandObjectStyle.HorizontalToolbar)
             {
-                rkFileCategoriesCurerntUser.CreateSubKey("{00021494-0000-0000-C000-000000000046}");
-                rkVerCategoriesCurerntUser.CreateSubKey("{00021494-0000-0000-C000-000000000046}");
+                rkClsidCategoriesCurrentUser.CreateSubKey("{00021494-0000-0000-C000-000000000046}");
+                rkClassesCategoriesCurrentUser.CreateSubKey("{00021494-0000-0000-C000-000000000046}");
             }
             if ((style & BandObjectStyle.Explorer) == BandObjectStyle.Explorer)
             {
-                rkFileCategoriesCurerntUser.CreateSubKey("{00021492-0000-0000-C000-000000000046}");
-                rkVerCategoriesCurerntUser.CreateSubKey("{00021492-0000-0000-C000-000000000046}");
+                rkClsidCategoriesCurrentUser.CreateSubKey("{00021492-0000-0000-C000-000000000046}");
+                rkClassesCategoriesCurrentUser.CreateSubKey("{00021492-0000-0000-C000-000000000046}");
             }
-            rkFileTopCurerntUser.Close();
-            rkVersionTopCurerntUser.Close();
-            rkFileCategoriesCurerntUser.Close();
-            rkVerCategoriesCurerntUser.Close();
-            rkFileCodeBaseCurerntUser.Close();
-            rkVerCodeBaseCurerntUser.Close();
+            rkClsidTopCurrentUser.Close();
+            rkClassesTopCurrentUser.Close();
+            rkClsidCategoriesCurrentUser.Close();
+            rkClassesCategoriesCurrentUser.Close();
+            rkClsidCodeBaseCurrentUser.Close();
+            rkClassesCodeBaseCurrentUser.Close();
 
             if ((style & BandObjectStyle.Toolbar) == BandObjectStyle.Toolbar)
             {
@@ -303,11 +303,11 @@ namespace ToolbarSetup
             // HKEY_CURRENT_USER\CLSID\工具栏GUID
             try
             {
-                RegistryKey rkFileTopCurrentUser = Registry.CurrentUser.OpenSubKey(@"CLSID", RegistryKeyPermissionCheck.ReadWriteSubTree);
-                if (rkFileTopCurrentUser != null)
+                RegistryKey rkClsidTopCurrentUser = Registry.CurrentUser.OpenSubKey(@"CLSID", RegistryKeyPermissionCheck.ReadWriteSubTree);
+                if (rkClsidTopCurrentUser != null)
                 {
-                    rkFileTopCurrentUser.DeleteSubKeyTree(guid);
-                    rkFileTopCurrentUser.Close();
+                    rkClsidTopCurrentUser.DeleteSubKeyTree(guid);
+                    rkClsidTopCurrentUser.Close();
                 }
             }
             catch (Exception e)
@@ -317,11 +317,11 @@ namespace ToolbarSetup
             // HKEY_CURRENT_USER\SOFTWARE\Classes\CLSID\工具栏GUID
             try
             {
-                RegistryKey rkVersionTopCurrentUser = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Classes\CLSID", RegistryKeyPermissionCheck.ReadWriteSubTree);
-                if (rkVersionTopCurrentUser != null)
+                RegistryKey rkClassesTopCurrentUser = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Classes\CLSID", RegistryKeyPermissionCheck.ReadWriteSubTree);
+                if (rkClassesTopCurrentUser != null)
                 {
-                    rkVersionTopCurrentUser.DeleteSubKeyTree(guid);
-                    rkVersionTopCurrentUser.Close();
+                    rkClassesTopCurrentUser.DeleteSubKeyTree(guid);
+                    rkClassesTopCurrentUser.Close();
                 }
             }
             catch (Exception e)
