@@ -160,9 +160,9 @@ namespace ToolbarSetup
             }
 
             // 修复问题：不让资源管理器加载该对象
-            RegistryKey localk = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\Browser Helper Objects\" + guid, RegistryKeyPermissionCheck.ReadWriteSubTree);
-            localk.SetValue("NoExplorer", 1, RegistryValueKind.DWord);
-            localk.Close();
+            RegistryKey rkBrowserHelperObject = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\Browser Helper Objects\" + guid, RegistryKeyPermissionCheck.ReadWriteSubTree);
+            rkBrowserHelperObject.SetValue("NoExplorer", 1, RegistryValueKind.DWord);
+            rkBrowserHelperObject.Close();
 
             // 解决了360安全浏览器等需要管理员权限的问题。
             RegistryKey rk_ElevationPolicy = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Microsoft\Internet Explorer\Low Rights\ElevationPolicy\" + guid, RegistryKeyPermissionCheck.ReadWriteSubTree);
