@@ -52,10 +52,9 @@ namespace ToolbarSetup {
                     rk = Registry.CurrentUser.CreateSubKey(path, RegistryKeyPermissionCheck.ReadWriteSubTree);
                 }
             }
-            String package = GetPackagePath();
             // Chrome reads "path" and "version" from this key. The crx file must exist at that
             // path.
-            rk.SetValue("path", package, RegistryValueKind.String);
+            rk.SetValue("path", GetPackagePath(), RegistryValueKind.String);
             rk.SetValue("version", _ChromeExtensionsVersion, RegistryValueKind.String);
             rk.Close();
         }
