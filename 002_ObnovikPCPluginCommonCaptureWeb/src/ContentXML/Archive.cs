@@ -448,10 +448,10 @@ namespace Obnovik.PCPlugin.Common.CaptureWeb.ContentXML
 		            HtmlIFrame htmlIFrame = this._HtmlDoc.IFrames[i];
 
 		            if (htmlIFrame.IFrame == null
-		                || ((mshtml.DispHTMLIFrame) htmlIFrame.IFrame).src == null
-		                || ((mshtml.DispHTMLIFrame) htmlIFrame.IFrame).src == "")
+		                || htmlIFrame.IFrame.src == null
+		                || htmlIFrame.IFrame.src == "")
 		                continue;
-		            iFrame = (mshtml.DispHTMLIFrame) htmlIFrame.IFrame;
+		            iFrame = htmlIFrame.IFrame;
 
 		            Logger.GetRoot().Debug("Frame src: " + iFrame.src);
 
@@ -471,7 +471,7 @@ namespace Obnovik.PCPlugin.Common.CaptureWeb.ContentXML
 		                HtmlInfo frameHtmlInfo = new HtmlInfo();
 
 		                frameHtmlInfo.CurrentUrl = frameSrc;
-		                frameHtmlInfo.Title = ((mshtml.DispHTMLDocument) htmlIFrame.HtmlDoc.Document).title;
+		                frameHtmlInfo.Title = htmlIFrame.HtmlDoc.Document.title;
 
 		                frameHtmlInfo.HtmlFullName = frameHtmlFileFullName;
 		                frameHtmlInfo.ResourcePath = FileUtil.GetValidTitle(frameHtmlFileName) + "_files";
