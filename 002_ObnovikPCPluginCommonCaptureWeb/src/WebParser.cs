@@ -25,7 +25,7 @@ namespace Obnovik.PCPlugin.Common.CaptureWeb
         /// <summary>
         /// Single shared parser; it is null until InitArgs runs, and only InitArgs replaces it.
         /// </summary>
-        private static WebParser _WebCatcher = null;
+        private static WebParser _WebParser = null;
 
         protected string[] _Args;
         protected string _Url = "";
@@ -69,7 +69,7 @@ namespace Obnovik.PCPlugin.Common.CaptureWeb
         /// </summary>
         public static WebParser GetWebParser()
         {
-            return _WebCatcher;
+            return _WebParser;
         }
 
         /// <summary>
@@ -97,18 +97,18 @@ namespace Obnovik.PCPlugin.Common.CaptureWeb
             { 
                 case "1":
                 case "2":
-                    _WebCatcher = new WebParser();
+                    _WebParser = new WebParser();
                     break;
                 case "3":
                 case "4":
-                    _WebCatcher = new WebParserChrome();
+                    _WebParser = new WebParserChrome();
                     break;
             }
-            _WebCatcher._OpenType = openType;
-            _WebCatcher._Args = args;
+            _WebParser._OpenType = openType;
+            _WebParser._Args = args;
 
-            _WebCatcher.InitArgsBefore();
-            _WebCatcher.InitArgs();
+            _WebParser.InitArgsBefore();
+            _WebParser.InitArgs();
         }
 
         /// <summary>
@@ -187,21 +187,21 @@ namespace Obnovik.PCPlugin.Common.CaptureWeb
         /// </summary>
         public static void InitData()
         {
-            _WebCatcher.InitHtmlDocument();
-            _WebCatcher.IsFinishInit = true;
-            if (_WebCatcher.IsFailed)
+            _WebParser.InitHtmlDocument();
+            _WebParser.IsFinishInit = true;
+            if (_WebParser.IsFailed)
             {
                 return;
             }
             try
             {
-                _WebCatcher.InitTitle();
-                _WebCatcher.InitCharset();
+                _WebParser.InitTitle();
+                _WebParser.InitCharset();
             }
             catch (Exception error)
             {
                 Logger.GetRoot().Error("根据HTMLDocument（_HtmlDoc）初始化相关数据出错。", error);
-                _WebCatcher._IsFailed = true;
+                _WebParser._IsFailed = true;
             }
         }
 
