@@ -372,11 +372,11 @@ namespace Obnovik.PCPlugin.Common.CaptureWeb
                 {
                     Obnovik.PCPlugin.Util.HtmlUtil.SaveUrlToFile(HtmlDoc.ContentImageUrl, _PictureFullName);
                     
-                    Size previewBigSize1 = new Size(PREVIEW_THUMBNAIL_BIG_WIDTH, PREVIEW_THUMBNAIL_BIG_HEIGHT);
-                    FileUtil.SaveThumbnailImage(_PictureFullName, _PictureFullNameBig, previewBigSize1);
+                    Size previewBigSize = new Size(PREVIEW_THUMBNAIL_BIG_WIDTH, PREVIEW_THUMBNAIL_BIG_HEIGHT);
+                    FileUtil.SaveThumbnailImage(_PictureFullName, _PictureFullNameBig, previewBigSize);
 
-                    Size previewSize1 = new Size(PREVIEW_THUMBNAIL_WIDTH, PREVIEW_THUMBNAIL_HEIGHT);
-                    FileUtil.SaveThumbnailImage(_PictureFullNameBig, _PictureFullName, previewSize1);
+                    Size previewSize = new Size(PREVIEW_THUMBNAIL_WIDTH, PREVIEW_THUMBNAIL_HEIGHT);
+                    FileUtil.SaveThumbnailImage(_PictureFullNameBig, _PictureFullName, previewSize);
                 }
 
                 Logger.GetRoot().Info("正在保存抓图...[" + _PictureFullName + ", " + _PictureFullNameBig + "]");
