@@ -28,15 +28,12 @@ namespace Obnovik.PCPlugin.Common.CaptureWeb
             get { return _Title; }
             set { _Title = value; }
         }
-        private string _HtmlFullPath;
+        private string _HtmlFullName;
         
-        /// <summary>
-        /// The property name says Name while the backing field says Path; both hold the same value.
-        /// </summary>
         public string HtmlFullName
         {
-            get { return _HtmlFullPath; }
-            set { _HtmlFullPath = value; }
+            get { return _HtmlFullName; }
+            set { _HtmlFullName = value; }
         }
         private string _ResourcePath;
         public string ResourcePath
