@@ -231,18 +231,18 @@ namespace Obnovik.PCPlugin.Common.CaptureWeb
                         // number falls back to 0, the first one.
                         if (key.Name == CTRL_INDEX_FLAG)
                         {
-                            int be = 0;
-                            if (!int.TryParse(key.Value, out be))
+                            int idx = 0;
+                            if (!int.TryParse(key.Value, out idx))
                             {
-                                be = 0;
+                                idx = 0;
                             }
                             if (findType == ContentFindType.Child)
                             {
-                                reEle = HtmlUtil.GetChildElement(ele, be);
+                                reEle = HtmlUtil.GetChildElement(ele, idx);
                             }
                             else
                             {
-                                reEle = HtmlUtil.GetDescendantElement(ele, be);
+                                reEle = HtmlUtil.GetDescendantElement(ele, idx);
                             }
                         }
                         else if (key.Name.Substring(0, 1) == "{")
