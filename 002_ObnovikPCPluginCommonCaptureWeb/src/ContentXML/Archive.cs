@@ -134,8 +134,7 @@ namespace Obnovik.PCPlugin.Common.CaptureWeb.ContentXML
 			if (!File.Exists(this.FileName))
 			{
 				StreamWriter sw = new StreamWriter(this.FileName);
-			    String firstStep = "<?xml version=\"1.0\"?>\n<Archive />";
-				sw.WriteLine(firstStep);
+				sw.WriteLine("<?xml version=\"1.0\"?>\n<Archive />");
 				sw.Close();
 				return;
 			}
