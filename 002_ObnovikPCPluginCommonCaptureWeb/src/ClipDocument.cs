@@ -69,7 +69,7 @@ namespace Obnovik.PCPlugin.Common.CaptureWeb
             DateTime dt = DateTime.Now;
             // The "s" sortable pattern yields e.g. 2012-05-01T09:30:00, the same shape as
             // DATE_FORMAT, with no time zone suffix.
-            string dtString = dt.GetDateTimeFormats('s')[0].ToString();
+            string dtString = dt.GetDateTimeFormats('s')[0];
             _DateCreated = dtString;
             _DateModified = dtString;
         }
