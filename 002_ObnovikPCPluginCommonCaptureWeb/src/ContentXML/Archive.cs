@@ -134,8 +134,7 @@ namespace Obnovik.PCPlugin.Common.CaptureWeb.ContentXML
 			if (!File.Exists(this.FileName))
 			{
 				StreamWriter sw = new StreamWriter(this.FileName);
-			    String firstStep = "<?xml version=\"1.0\"?>\n<Archive />";
-				sw.WriteLine(firstStep);
+				sw.WriteLine("<?xml version=\"1.0\"?>\n<Archive />");
 				sw.Close();
 				return;
 			}
@@ -448,10 +447,10 @@ namespace Obnovik.PCPlugin.Common.CaptureWeb.ContentXML
 		            HtmlIFrame htmlIFrame = this._HtmlDoc.IFrames[i];
 
 		            if (htmlIFrame.IFrame == null
-		                || ((mshtml.DispHTMLIFrame) htmlIFrame.IFrame).src == null
-		                || ((mshtml.DispHTMLIFrame) htmlIFrame.IFrame).src == "")
+		                || htmlIFrame.IFrame.src == null
+		                || htmlIFrame.IFrame.src == "")
 		                continue;
-		            iFrame = (mshtml.DispHTMLIFrame) htmlIFrame.IFrame;
+		            iFrame = htmlIFrame.IFrame;
 
 		            Logger.GetRoot().Debug("Frame src: " + iFrame.src);
 
@@ -471,7 +470,7 @@ namespace Obnovik.PCPlugin.Common.CaptureWeb.ContentXML
 		                HtmlInfo frameHtmlInfo = new HtmlInfo();
 
 		                frameHtmlInfo.CurrentUrl = frameSrc;
-		                frameHtmlInfo.Title = ((mshtml.DispHTMLDocument) htmlIFrame.HtmlDoc.Document).title;
+		                frameHtmlInfo.Title = htmlIFrame.HtmlDoc.Document.title;
 
 		                frameHtmlInfo.HtmlFullName = frameHtmlFileFullName;
 		                frameHtmlInfo.ResourcePath = FileUtil.GetValidTitle(frameHtmlFileName) + "_files";
