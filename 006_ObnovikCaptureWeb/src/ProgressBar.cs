@@ -168,8 +168,7 @@ namespace Obnovik.CaptureWeb
             Point p = new Point();
             // Lower-right placement inside the working area, which excludes the taskbar. Width
             // 1920, window width 280 and margin 10 give X = 1630.
-            Rectangle workingArea = Screen.PrimaryScreen.WorkingArea;
-            p.X = workingArea.Width - this.Width - MARGIN_RIGHT; ;
+            p.X = Screen.PrimaryScreen.WorkingArea.Width - this.Width - MARGIN_RIGHT;
             p.Y = Screen.PrimaryScreen.WorkingArea.Height - this.Height - MARGIN_BOTTOM;
             Location = p;
 
